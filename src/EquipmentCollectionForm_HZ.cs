@@ -1078,8 +1078,8 @@ namespace EquipmentCollectionForm
         /// </summary>
         private async void Time_CLHB_Tick(object sender, EventArgs e)
         {
-            // 使用 TryEnter 尝试获取锁，如果获取不到说明采集正在执行
-            if (!Monitor.TryEnter(_taskLock, 1000))
+            // 采集正在执行时跳过本次产量汇报
+            if (_isCollecting)
             {
                 CustomWriteLog("采集正在执行，跳过本次产量汇报", DateTime.Now.ToString("yyyy-MM-dd"), "Vlog", true);
                 return;

@@ -148,7 +148,7 @@ namespace EquipmentCollectionForm
             {
                 for (int i = 0; i < EquipmentStaus.data.Count; i++)
                 {
-                    CustomWriteLog(EquipmentStaus.data[0].no, DateTime.Now.ToString("yyyy-MM-dd"), "Vlog", true);
+                    CustomWriteLog(EquipmentStaus.data[i].no, DateTime.Now.ToString("yyyy-MM-dd"), "Vlog", true);
                     // Contains, not StartsWith. Since "JL_" is in the list, any no containing
                     // "JL_" matches, whatever the more specific JL_ prefixes say.
                     if (EquipmentStaus.data[i].no.Contains("JS_MZ_")
