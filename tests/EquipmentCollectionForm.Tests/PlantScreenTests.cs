@@ -27,6 +27,24 @@ namespace EquipmentCollectionForm.Tests
             return form;
         }
 
+        /// <summary>Runs a plant screen's minute tick over the three minutes after its TimeDate.</summary>
+        private void MinuteTick<T>() where T : Form, new()
+        {
+            T form = Plant<T>();
+            FieldInfo timeDate = typeof(T).GetField("TimeDate");
+            string begin = Text(Minute.AddMinutes(-3));
+            timeDate.SetValue(form, begin);
+            Raise(form, "timer_Tick");
+            Until(() => (string)timeDate.GetValue(form) != begin);
+        }
+
+        private void ReportTick<T>() where T : Form, new()
+        {
+            Raise(Plant<T>(), "Time_CLHB_Tick");
+            Until(() => Rows("select * from Sc_TimeICMOReport").Length > 0);
+            AssertReportedRunningOrder();
+        }
+
         private static void AssertReportedRunningOrder()
         {
             DataRow report = Rows("select * from Sc_TimeICMOReport").Single();
@@ -44,12 +62,7 @@ namespace EquipmentCollectionForm.Tests
         [Fact]
         public void JiuLingMinuteTickWritesParameterOutputStatusDurationAndMaterialRows()
         {
-            EquipmentCollectionForm_JiuLing form = Plant<EquipmentCollectionForm_JiuLing>();
-            string begin = Text(Minute.AddMinutes(-3));
-            form.TimeDate = begin;
-
-            Raise(form, "timer_Tick");
-            Until(() => form.TimeDate != begin);
+            MinuteTick<EquipmentCollectionForm_JiuLing>();
 
             DataRow[] moulding = Collected("JS_ZS_9", "托模时间");
             Assert.InRange(moulding.Length, 3, 4);
@@ -66,21 +79,13 @@ namespace EquipmentCollectionForm.Tests
         [Fact]
         public void JiuLingReportTickReportsTheRunningOrder()
         {
-            EquipmentCollectionForm_JiuLing form = Plant<EquipmentCollectionForm_JiuLing>();
-            Raise(form, "Time_CLHB_Tick");
-            Until(() => Rows("select * from Sc_TimeICMOReport").Length > 0);
-            AssertReportedRunningOrder();
+            ReportTick<EquipmentCollectionForm_JiuLing>();
         }
 
         [Fact]
         public void KBMinuteTickWritesParameterOutputStatusDurationAndMaterialRows()
         {
-            EquipmentCollectionForm_KB form = Plant<EquipmentCollectionForm_KB>();
-            string begin = Text(Minute.AddMinutes(-3));
-            form.TimeDate = begin;
-
-            Raise(form, "timer_Tick");
-            Until(() => form.TimeDate != begin);
+            MinuteTick<EquipmentCollectionForm_KB>();
 
             DataRow[] moulding = Collected("KB01ZD01", "托模时间");
             Assert.InRange(moulding.Length, 3, 4);
@@ -96,10 +101,7 @@ namespace EquipmentCollectionForm.Tests
         [Fact]
         public void KBReportTickReportsTheRunningOrder()
         {
-            EquipmentCollectionForm_KB form = Plant<EquipmentCollectionForm_KB>();
-            Raise(form, "Time_CLHB_Tick");
-            Until(() => Rows("select * from Sc_TimeICMOReport").Length > 0);
-            AssertReportedRunningOrder();
+            ReportTick<EquipmentCollectionForm_KB>();
         }
 
         [Fact]
