@@ -17,8 +17,8 @@ namespace EquipmentCollectionForm
 
         /// <summary>
         /// BeginTran keeps the transaction on the shared connection, and every command built later
-        /// joins it through MainTran. Commit and RollBack close the connection but keep MainTran,
-        /// so they need a prior BeginTran.
+        /// joins it through MainTran. Commit and RollBack close the connection and clear MainTran;
+        /// RollBack with no transaction open does nothing, so an error handler may always call it.
         /// </summary>
         public void BeginTran()
         {
@@ -29,12 +29,15 @@ namespace EquipmentCollectionForm
         public void Commit()
         {
             MainTran.Commit();
+            MainTran = null;
             CnClose();
         }
 
         public void RollBack()
         {
+            if (MainTran == null) return;
             MainTran.Rollback();
+            MainTran = null;
             CnClose();
         }
 
@@ -363,8 +366,11 @@ namespace EquipmentCollectionForm
                 dsSave = null;
                 return return_Value;
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                sReturn = e.Message;
+                CnClose();
+                CnDispose();
                 return -2;
             }
 
@@ -410,87 +416,99 @@ namespace EquipmentCollectionForm
             string sNumberstr;
             //BillCodeMode == 0 流水号，
             //Glida=1每月重新编号
-            switch (BillCodeMode)
+            // The read, the insert of a missing counter and the increment run in one transaction,
+            // and the read holds an update lock on the counter until Commit: a second caller waits
+            // for the first to commit before it reads, so no number is issued twice and no counter
+            // row is inserted twice.
+            BeginTran();
+            try
             {
-                case 0:
-                    switch (Glida)
-                    {
-                        case 0:
-                            // Plain serial: one Gy_MaxNum row per BillCode, with no year, period
-                            // or whcode key, so the counter never resets.
-                            Ds = RunProcReturn("Select * from Gy_MaxNum where BillCode='" + sBillCode + "'", "Gy_MaxNum");
-                            if (Ds.Tables[0].Rows.Count != 0)
-                            {
-                                // The counter is left-padded with '0' to CodeLen digits, e.g.
-                                // CodeLen 4 and NowNumBer 27 gives "0027". A counter longer than
-                                // CodeLen makes the count negative and the string constructor
-                                // throws.
-                                sNumberstr = new string(OChar, CodeLen - Ds.Tables[0].Rows[0]["NowNumBer"].ToString().Length);
-                                returnStr = Profix.Trim() + sNumberstr + Ds.Tables[0].Rows[0]["NowNumBer"].ToString().Trim();
-                            }
-                            else
-                            {
-                                sNumberstr = new string(OChar, CodeLen - 1);
-                                // A missing counter row is created with 1 and 1 is returned. With
-                                // Add true, the update that follows moves the stored value to 2,
-                                // ready for the next call.
-                                RunProc("insert into Gy_MaxNum(BillCode,NowNumber) values('" + sBillCode + "',1)");
-                                returnStr = Profix.Trim() + sNumberstr + (1).ToString();
-                            }
-                            // The number returned is the current counter value, and the increment
-                            // runs only when Add is true. Two callers reading before either
-                            // increments get the same number, because the read and the update are
-                            // separate commands.
-                            if (Add == true)
-                                RunProc("update Gy_Maxnum set NowNumBer=NowNumBer+1 where BillCode='" + sBillCode + "'");
-                            break;
-                        case 1:
-                            // Year-month mode uses a two-digit year and a zero-padded month, e.g.
-                            // 2024 and 3 give "24" and "03", so the code reads Profix + "2403" +
-                            // counter. whcode is blanked, so the counter is kept per month.
-                            sKjYear = sKjYear.Substring(2, 2);
-                            sPeriod = "0" + sPeriod;
-                            sPeriod = sPeriod.Substring(sPeriod.Length - 2, 2);
-                            sWHcode = "";
-                            Ds = RunProcReturn("Select * from Gy_MaxNum where BillCode='" + sBillCode + "' and KjYear='" + sKjYear + "' and Period='" + sPeriod + "' and whcode='" + sWHcode + "'", "Gy_MaxNum");
-                            if (Ds.Tables[0].Rows.Count != 0)
-                            {
-                                sNumberstr = new string(OChar, CodeLen - Ds.Tables[0].Rows[0]["NowNumBer"].ToString().Length);
-                                returnStr = Profix.Trim() + sKjYear + sPeriod + sWHcode + sNumberstr + Ds.Tables[0].Rows[0]["NowNumBer"].ToString().Trim();
-                            }
-                            else
-                            {
-                                sNumberstr = new string(OChar, CodeLen - 1);
-                                RunProc("insert into Gy_Maxnum(BillCode,Kjyear,Period,whcode,NowNumber)  values('" + sBillCode + "','" + sKjYear + "','" + sPeriod + "','" + sWHcode + "',1)");
-                                returnStr = Profix.Trim() + sKjYear + sPeriod + sWHcode + sNumberstr + "1";
-                            }
-                            if (Add == true)
-                                RunProc("update Gy_Maxnum set NowNumBer=NowNumBer+1 where BillCode='" + sBillCode + "' and KjYear='" + sKjYear + "' and Period='" + sPeriod + "' and whcode='" + sWHcode + "'");
-                            break;
-                        case 2:
-                            // Per-day mode keys the counter on the unpadded four-digit year, month
-                            // and day, e.g. "2024", "3", "5". The number shown pads month and day
-                            // to two digits, e.g. Profix + "20240305" + counter, so the stored key
-                            // and the displayed text differ in form.
-                            Ds = RunProcReturn("Select * from Gy_MaxNum where BillCode='" + sBillCode + "' and KjYear='" + sKjYear + "' and Period='" + sPeriod + "' and whcode='" + sWHcode + "'", "Gy_MaxNum");
-                            if (Ds.Tables[0].Rows.Count != 0)
-                            {
-                                sNumberstr = new string(OChar, CodeLen - Ds.Tables[0].Rows[0]["NowNumBer"].ToString().Length);
-                                returnStr = Profix.Trim() + sKjYear + DBHelper.isStrNull("0" + sPeriod).Substring(DBHelper.isStrNull("0" + sPeriod).Length - 2, 2) + DBHelper.isStrNull("0" + sWHcode).Substring(DBHelper.isStrNull("0" + sWHcode).Length-2, 2) + sNumberstr + Ds.Tables[0].Rows[0]["NowNumBer"].ToString().Trim();
-                            }
-                            else
-                            {
-                                sNumberstr = new string(OChar, CodeLen - 1);
-                                RunProc("insert into Gy_Maxnum(BillCode,Kjyear,Period,whcode,NowNumber)  values('" + sBillCode + "','" + sKjYear + "','" + sPeriod + "','" + sWHcode + "',1)");
-                                returnStr = Profix.Trim() + sKjYear + DBHelper.isStrNull("0" + sPeriod).Substring(DBHelper.isStrNull("0" + sPeriod).Length - 2, 2) + DBHelper.isStrNull("0" + sWHcode).Substring(DBHelper.isStrNull("0" + sWHcode).Length - 2, 2) + sNumberstr + (1).ToString();
-                            }
-                            if (Add == true)
-                                RunProc("update Gy_Maxnum set NowNumBer=NowNumBer+1 where BillCode='" + sBillCode + "' and KjYear='" + sKjYear + "' and Period='" + sPeriod + "' and whcode='" + sWHcode + "'");
-                            break;
-                    }//end switchGlida
-                    break;
+                switch (BillCodeMode)
+                {
+                    case 0:
+                        switch (Glida)
+                        {
+                            case 0:
+                                // Plain serial: one Gy_MaxNum row per BillCode, with no year, period
+                                // or whcode key, so the counter never resets.
+                                Ds = RunProcReturn("Select * from Gy_MaxNum with(updlock,holdlock) where BillCode='" + sBillCode + "'", "Gy_MaxNum");
+                                if (Ds.Tables[0].Rows.Count != 0)
+                                {
+                                    // The counter is left-padded with '0' to CodeLen digits, e.g.
+                                    // CodeLen 4 and NowNumBer 27 gives "0027". A counter longer than
+                                    // CodeLen makes the count negative and the string constructor
+                                    // throws.
+                                    sNumberstr = new string(OChar, CodeLen - Ds.Tables[0].Rows[0]["NowNumBer"].ToString().Length);
+                                    returnStr = Profix.Trim() + sNumberstr + Ds.Tables[0].Rows[0]["NowNumBer"].ToString().Trim();
+                                }
+                                else
+                                {
+                                    sNumberstr = new string(OChar, CodeLen - 1);
+                                    // A missing counter row is created with 1 and 1 is returned. With
+                                    // Add true, the update that follows moves the stored value to 2,
+                                    // ready for the next call.
+                                    RunProc("insert into Gy_MaxNum(BillCode,NowNumber) values('" + sBillCode + "',1)");
+                                    returnStr = Profix.Trim() + sNumberstr + (1).ToString();
+                                }
+                                // The number returned is the current counter value, and the increment
+                                // runs only when Add is true.
+                                if (Add == true)
+                                    RunProc("update Gy_Maxnum set NowNumBer=NowNumBer+1 where BillCode='" + sBillCode + "'");
+                                break;
+                            case 1:
+                                // Year-month mode uses a two-digit year and a zero-padded month, e.g.
+                                // 2024 and 3 give "24" and "03", so the code reads Profix + "2403" +
+                                // counter. whcode is blanked, so the counter is kept per month.
+                                sKjYear = sKjYear.Substring(2, 2);
+                                sPeriod = "0" + sPeriod;
+                                sPeriod = sPeriod.Substring(sPeriod.Length - 2, 2);
+                                sWHcode = "";
+                                Ds = RunProcReturn("Select * from Gy_MaxNum with(updlock,holdlock) where BillCode='" + sBillCode + "' and KjYear='" + sKjYear + "' and Period='" + sPeriod + "' and whcode='" + sWHcode + "'", "Gy_MaxNum");
+                                if (Ds.Tables[0].Rows.Count != 0)
+                                {
+                                    sNumberstr = new string(OChar, CodeLen - Ds.Tables[0].Rows[0]["NowNumBer"].ToString().Length);
+                                    returnStr = Profix.Trim() + sKjYear + sPeriod + sWHcode + sNumberstr + Ds.Tables[0].Rows[0]["NowNumBer"].ToString().Trim();
+                                }
+                                else
+                                {
+                                    sNumberstr = new string(OChar, CodeLen - 1);
+                                    RunProc("insert into Gy_Maxnum(BillCode,Kjyear,Period,whcode,NowNumber)  values('" + sBillCode + "','" + sKjYear + "','" + sPeriod + "','" + sWHcode + "',1)");
+                                    returnStr = Profix.Trim() + sKjYear + sPeriod + sWHcode + sNumberstr + "1";
+                                }
+                                if (Add == true)
+                                    RunProc("update Gy_Maxnum set NowNumBer=NowNumBer+1 where BillCode='" + sBillCode + "' and KjYear='" + sKjYear + "' and Period='" + sPeriod + "' and whcode='" + sWHcode + "'");
+                                break;
+                            case 2:
+                                // Per-day mode keys the counter on the unpadded four-digit year, month
+                                // and day, e.g. "2024", "3", "5". The number shown pads month and day
+                                // to two digits, e.g. Profix + "20240305" + counter, so the stored key
+                                // and the displayed text differ in form.
+                                Ds = RunProcReturn("Select * from Gy_MaxNum with(updlock,holdlock) where BillCode='" + sBillCode + "' and KjYear='" + sKjYear + "' and Period='" + sPeriod + "' and whcode='" + sWHcode + "'", "Gy_MaxNum");
+                                if (Ds.Tables[0].Rows.Count != 0)
+                                {
+                                    sNumberstr = new string(OChar, CodeLen - Ds.Tables[0].Rows[0]["NowNumBer"].ToString().Length);
+                                    returnStr = Profix.Trim() + sKjYear + DBHelper.isStrNull("0" + sPeriod).Substring(DBHelper.isStrNull("0" + sPeriod).Length - 2, 2) + DBHelper.isStrNull("0" + sWHcode).Substring(DBHelper.isStrNull("0" + sWHcode).Length-2, 2) + sNumberstr + Ds.Tables[0].Rows[0]["NowNumBer"].ToString().Trim();
+                                }
+                                else
+                                {
+                                    sNumberstr = new string(OChar, CodeLen - 1);
+                                    RunProc("insert into Gy_Maxnum(BillCode,Kjyear,Period,whcode,NowNumber)  values('" + sBillCode + "','" + sKjYear + "','" + sPeriod + "','" + sWHcode + "',1)");
+                                    returnStr = Profix.Trim() + sKjYear + DBHelper.isStrNull("0" + sPeriod).Substring(DBHelper.isStrNull("0" + sPeriod).Length - 2, 2) + DBHelper.isStrNull("0" + sWHcode).Substring(DBHelper.isStrNull("0" + sWHcode).Length - 2, 2) + sNumberstr + (1).ToString();
+                                }
+                                if (Add == true)
+                                    RunProc("update Gy_Maxnum set NowNumBer=NowNumBer+1 where BillCode='" + sBillCode + "' and KjYear='" + sKjYear + "' and Period='" + sPeriod + "' and whcode='" + sWHcode + "'");
+                                break;
+                        }//end switchGlida
+                        break;
 
-            }//end switch BillCodemode
+                }//end switch BillCodemode
+                Commit();
+            }
+            catch (Exception)
+            {
+                RollBack();
+                throw;
+            }
 
             return returnStr;
 

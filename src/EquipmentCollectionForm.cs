@@ -282,6 +282,11 @@ namespace EquipmentCollectionForm
                 // combo's display text.
                 string Url = DBHelper.GetConfigKey(AppDomain.CurrentDomain.BaseDirectory + @"Config/SQLAPI.config", "sUrl");
                 JsonResult jsonResult = await FindAccessToken(Url);
+                // A failed login has shown its message, and the button stays on for another try.
+                if (jsonResult?.data == null)
+                {
+                    return;
+                }
                 string EquipFile = cmbEquipFile.Text;
                 switch (EquipFile)
                 {
@@ -291,7 +296,7 @@ namespace EquipmentCollectionForm
                     case "螺母压装":
                         SaveNutPressFit(Url, jsonResult.data.token, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
                         break;    
-                    case "注塑机":
+                    case "注塑机#07":
                         SaveInjectionMoldingMachine(jsonResult.data.token, Url, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
                         break;
                 }
@@ -544,6 +549,9 @@ namespace EquipmentCollectionForm
             }
             catch (Exception ex)
             {
+                // A failure after BeginTran rolls back what the save wrote and frees the
+                // connection; with no transaction open this does nothing.
+                oCN.RollBack();
                 btnSave.Enabled = true;
                 MessageBox.Show("保存失败!" + ex.Message);
             }
@@ -553,19 +561,26 @@ namespace EquipmentCollectionForm
         {
             using (HttpClient client = new HttpClient())
             {
-                HttpResponseMessage response = await client.PostAsync(url, formData);
                 Dictionary<object, object> dic = new Dictionary<object, object>();
                 JsonResult jsonResult = new JsonResult();
-                if (response.IsSuccessStatusCode)
+                // On a non-success status or a failed request a message box is shown and the
+                // default object is returned with its data unset, so callers check data first.
+                try
                 {
-                    string responseBody = await response.Content.ReadAsStringAsync();
-                    // On a non-success status the default object is returned with its data unset.
-                    // Callers then read data.token from it.
-                    jsonResult = JsonConvert.DeserializeObject<JsonResult>(responseBody);
+                    HttpResponseMessage response = await client.PostAsync(url, formData);
+                    if (response.IsSuccessStatusCode)
+                    {
+                        string responseBody = await response.Content.ReadAsStringAsync();
+                        jsonResult = JsonConvert.DeserializeObject<JsonResult>(responseBody);
+                    }
+                    else
+                    {
+                        MessageBox.Show("请求失败，状态码：" + response.StatusCode);
+                    }
                 }
-                else
+                catch (Exception ex)
                 {
-                    MessageBox.Show("请求失败，状态码：" + response.StatusCode);
+                    MessageBox.Show("请求报错:" + ex.Message);
                 }
 
                 return jsonResult;
@@ -805,6 +820,11 @@ namespace EquipmentCollectionForm
                 new KeyValuePair<string, string>("password", "YOUR_API_PASSWORD")
             });
             JsonResult jsonResult = await getUrl(urls, formData);
+            // A failed login has shown its message; nothing is collected this minute.
+            if (jsonResult?.data == null)
+            {
+                return;
+            }
             string time = System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:00");
             if (cmbEquipFile.SelectedIndex == 1)
             {
@@ -825,11 +845,14 @@ namespace EquipmentCollectionForm
             {
                 TimeDate = txtBegin.Text;
             }
+            // The timer is held while this run goes on, so that no tick starts a run over the same
+            // window, and set going again when it ends.
             timer.Enabled = false;
             JsonEquipmentData jsonResult = await FindDeviceList(Url, token);
             if (jsonResult.code != "0")
             {
                 MessageBox.Show("设备列表报错:" + jsonResult.message);
+                timer.Enabled = true;
                 return;
             }
             string nos = "";
@@ -890,6 +913,7 @@ namespace EquipmentCollectionForm
             {
                 TimeDate = time;
             }
+            timer.Enabled = true;
 
         }
         public async void SaveInjectionMoldingMachine(string token, string Url, string time)
@@ -987,7 +1011,8 @@ namespace EquipmentCollectionForm
 
                         }
                         JsonEquipmentData data = await FindProdByNosAndTime(Url, token, jsonEquipment.data[i].deviceNo, TimeDate, time);
-                        for (int j = 0; j < data.data.Count; j++)
+                        // A failed output request (its message shown) gives no output row.
+                        for (int j = 0; data.data != null && j < data.data.Count; j++)
                         {
                             JsonData = JsonData + "{\"HDate\":\"" + time + "\",\"HTechParamName\":\"生产数量\",\"HResult\":\"OK\",\"HCount\":" + data.data[j].prod + ",\"HSourceCode\":\"" + jsonEquipment.data[i].deviceNo + "\"},";
                         }
@@ -1034,7 +1059,7 @@ namespace EquipmentCollectionForm
                     }
                     else
                     {
-                        CustomWriteLog("设备开停机时长为空 HEqDate：" + HEqDate?.ToString() + " , HEqDate.data " + HEqDate.data?.ToString(), System.DateTime.Now.ToString("yyyy-MM-dd"), "Vlog", true);
+                        CustomWriteLog("设备开停机时长为空 HEqDate：" + HEqDate?.ToString() + " , HEqDate.data " + HEqDate?.data?.ToString(), System.DateTime.Now.ToString("yyyy-MM-dd"), "Vlog", true);
                     }
 
                 }
@@ -1154,6 +1179,11 @@ namespace EquipmentCollectionForm
             });
             JsonResult jsonResult = await getUrl(urls, formData);
 
+            // A failed login has shown its message; nothing is reported this time.
+            if (jsonResult?.data == null)
+            {
+                return;
+            }
             string time = System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
             string token = jsonResult.data.token;
             JsonEquipmentData jsonEquipment = await FindDeviceList(Url, token);
@@ -1196,8 +1226,9 @@ namespace EquipmentCollectionForm
                     string HEndDate = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
                     jsonEquipment = await FindProdByNosAndTime(Url, token, nos, HBegDate, HEndDate);
                     // Only the first entry's prod is used, and it must parse as a decimal. A
-                    // report is written only for a positive quantity.
-                    decimal prod = decimal.Parse(jsonEquipment.data[0].prod);
+                    // report is written only for a positive quantity; a failed request or an empty
+                    // list counts as none.
+                    decimal prod = jsonEquipment.data != null && jsonEquipment.data.Count > 0 ? decimal.Parse(jsonEquipment.data[0].prod) : 0;
                     if (prod > 0)
                     {
                         // Invariant formatting keeps '.' as the decimal point in the SQL text,
@@ -1218,7 +1249,7 @@ namespace EquipmentCollectionForm
                     string HBegDate = DateTime.Parse(dt.Rows[i]["开始日期"].ToString()).ToString("yyyy-MM-dd HH:mm:ss");
                     string HEndDate = DateTime.Parse(dt.Rows[i]["结束日期"].ToString()).ToString("yyyy-MM-dd HH:mm:ss");
                     jsonEquipment = await FindProdByNosAndTime(Url, token, nos, HBegDate, HEndDate);
-                    decimal prod = decimal.Parse(jsonEquipment.data[0].prod);
+                    decimal prod = jsonEquipment.data != null && jsonEquipment.data.Count > 0 ? decimal.Parse(jsonEquipment.data[0].prod) : 0;
                     if (prod > 0)
                     {
                         string sProd = prod.ToString(CultureInfo.InvariantCulture);

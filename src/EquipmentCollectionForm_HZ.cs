@@ -283,9 +283,14 @@ namespace EquipmentCollectionForm
 
             // 3. 获取设备列表
             List<JsonData_HZ> deviceList = await GetDeviceListAsync(url, token);
-            // With no devices the window is treated as done: the method returns normally, so the
-            // caller still advances the last collection time past this window.
-            if (deviceList == null || deviceList.Count == 0)
+            // A failed request gives null and fails the batch, so the caller keeps this window for
+            // the next tick. With no devices the window is treated as done: the method returns
+            // normally, so the caller still advances the last collection time past this window.
+            if (deviceList == null)
+            {
+                throw new Exception("获取设备列表失败");
+            }
+            if (deviceList.Count == 0)
             {
                 CustomWriteLog("设备列表为空，终止本次采集", DateTime.Now.ToString("yyyy-MM-dd"), "Vlog", true);
                 return;
@@ -414,7 +419,7 @@ namespace EquipmentCollectionForm
         }
 
         /// <summary>
-        /// 获取设备列表
+        /// 获取设备列表（请求失败时返回null）
         /// </summary>
         private async Task<List<JsonData_HZ>> GetDeviceListAsync(string baseUrl, string token)
         {
@@ -442,7 +447,7 @@ namespace EquipmentCollectionForm
                     if (jsonResult == null)
                     {
                         CustomWriteLog("设备列表接口返回null", DateTime.Now.ToString("yyyy-MM-dd"), "Vlog", true);
-                        return new List<JsonData_HZ>();
+                        return null;
                     }
 
                     if (jsonResult.code == "0" && jsonResult.data != null)
@@ -453,7 +458,7 @@ namespace EquipmentCollectionForm
                     {
                         CustomWriteLog("设备列表接口返回错误: code=" + jsonResult.code + ", message=" + jsonResult.message,
                             DateTime.Now.ToString("yyyy-MM-dd"), "Vlog", true);
-                        return new List<JsonData_HZ>();
+                        return null;
                     }
                 }
                 else
@@ -461,13 +466,13 @@ namespace EquipmentCollectionForm
                     string errorContent = await response.Content.ReadAsStringAsync();
                     CustomWriteLog($"设备列表HTTP错误: {response.StatusCode}, 内容: {errorContent}",
                         DateTime.Now.ToString("yyyy-MM-dd"), "Vlog", true);
-                    return new List<JsonData_HZ>();
+                    return null;
                 }
             }
             catch (Exception ex)
             {
                 CustomWriteLog($"获取设备列表异常: {ex.Message}", DateTime.Now.ToString("yyyy-MM-dd"), "Vlog", true);
-                return new List<JsonData_HZ>();
+                return null;
             }
         }
 
@@ -781,8 +786,8 @@ namespace EquipmentCollectionForm
         {
             try
             {
-                // 使用当天的开始时间作为startTime，endTime使用传入的endTime
-                string startDate = DateTime.Now.ToString("yyyy-MM-dd 00:00:00");
+                // 使用endTime当天的开始时间作为startTime，endTime使用传入的endTime
+                string startDate = DateTime.Parse(endTime).ToString("yyyy-MM-dd 00:00:00");
                 string endDate = endTime;
 
                 if (DateTime.TryParse(endDate, out DateTime parsedEndTime))
@@ -949,11 +954,14 @@ namespace EquipmentCollectionForm
                             dt.Rows.Add(row);
                         }
 
-                        using (System.Data.SqlClient.SqlBulkCopy bulkCopy = new System.Data.SqlClient.SqlBulkCopy(conn))
+                        // One transaction for the whole copy: a failure leaves none of its rows, so the
+                        // one-by-one fallback below writes none twice.
+                        using (System.Data.SqlClient.SqlTransaction tran = conn.BeginTransaction())
+                        using (System.Data.SqlClient.SqlBulkCopy bulkCopy = new System.Data.SqlClient.SqlBulkCopy(conn, System.Data.SqlClient.SqlBulkCopyOptions.Default, tran))
                         {
                             bulkCopy.DestinationTableName = "Sb_EquipMentCollectionTechParam_Temp";
                             // Rows are sent in groups of 1000 with a 300-second limit for the
-                            // whole copy.
+                            // whole copy, and committed together.
                             bulkCopy.BatchSize = 1000;
                             bulkCopy.BulkCopyTimeout = 300;
 
@@ -968,6 +976,7 @@ namespace EquipmentCollectionForm
                             bulkCopy.ColumnMappings.Add("HFlag", "HFlag");
 
                             bulkCopy.WriteToServer(dt);
+                            tran.Commit();
                         }
 
                         CustomWriteLog($"批量插入成功，共{dt.Rows.Count}条数据",
@@ -977,8 +986,8 @@ namespace EquipmentCollectionForm
                 catch (Exception ex)
                 {
                     CustomWriteLog($"批量插入数据失败: {ex.Message}", DateTime.Now.ToString("yyyy-MM-dd"), "Vlog", true);
-                    // If the bulk copy fails at any point, every item is retried one by one; rows
-                    // already copied in an earlier group may then be written twice.
+                    // If the bulk copy fails at any point, its transaction is rolled back and every
+                    // item is retried one by one.
                     FallbackInsert(dataItems);
                 }
             });

@@ -29,33 +29,51 @@ namespace EquipmentCollectionForm
         }
         public string TimeDate = "";
         /// <summary>
+        /// 采集是否正在执行
+        /// </summary>
+        private bool _isCollecting = false;
+        /// <summary>
         /// Runs every 60 s on the UI thread. The handler returns at its first await, so a new tick
-        /// can start while the previous cycle is still waiting on the service.
+        /// can come while the previous cycle is still waiting on the service; such a tick returns
+        /// at once, so that two cycles never read the same TimeDate window.
         /// </summary>
         private async void timer_Tick(object sender, EventArgs e)
         {
-
-            string Url = DBHelper.GetConfigKey(AppDomain.CurrentDomain.BaseDirectory + "Config/SQLAPI.config", "sUrl");
-
-            string urls = Url + EquipmentType_JL.One;
-            // 构建表单数据  
-            var formData = new FormUrlEncodedContent(new[]
+            if (_isCollecting)
             {
-                new KeyValuePair<string, string>("userName", "admin"),
-                new KeyValuePair<string, string>("password", "YOUR_PASSWORD"),
-            });
+                return;
+            }
+            _isCollecting = true;
+            try
+            {
+                string Url = DBHelper.GetConfigKey(AppDomain.CurrentDomain.BaseDirectory + "Config/SQLAPI.config", "sUrl");
 
-            // 发送POST请求并获取响应
-            JsonResult_JL jsonResult = await getUrl(urls, formData);
+                string urls = Url + EquipmentType_JL.One;
+                // 构建表单数据  
+                var formData = new FormUrlEncodedContent(new[]
+                {
+                    new KeyValuePair<string, string>("userName", "admin"),
+                    new KeyValuePair<string, string>("password", "YOUR_PASSWORD"),
+                });
 
-            // Seconds are forced to 00 so each window ends on a minute boundary. The next window
-            // then starts exactly where this one ended (see TimeDate below).
-            string time = DateTime.Now.ToString("yyyy-MM-dd HH:mm:00");
+                // 发送POST请求并获取响应
+                JsonResult_JL jsonResult = await getUrl(urls, formData);
+                // A failed login has shown its message; nothing is collected this minute.
+                if (jsonResult?.data == null)
+                {
+                    return;
+                }
 
-            // Not awaited. SaveInjectionMoldingMachine is async void, so any exception it throws
-            // is not seen here.
-            SaveInjectionMoldingMachine(jsonResult.data.token, Url, time);
+                // Seconds are forced to 00 so each window ends on a minute boundary. The next window
+                // then starts exactly where this one ended (see TimeDate below).
+                string time = DateTime.Now.ToString("yyyy-MM-dd HH:mm:00");
 
+                await SaveInjectionMoldingMachine(jsonResult.data.token, Url, time);
+            }
+            finally
+            {
+                _isCollecting = false;
+            }
         }
 
         /// <summary>
@@ -64,7 +82,7 @@ namespace EquipmentCollectionForm
         /// sources are process parameters, output counts, the four duration rows, machine state,
         /// and material codes of running work orders.
         /// </summary>
-        public async void SaveInjectionMoldingMachine(string token, string Url, string time)
+        public async Task SaveInjectionMoldingMachine(string token, string Url, string time)
         {
             // TimeDate is the start of the query window. On the first run it equals now, so that
             // window is empty or at most the current minute. After that it is set to the previous
@@ -91,8 +109,8 @@ namespace EquipmentCollectionForm
                 // no that contains a comma would be split as well.
                 nos += jsonResult.data[i].no + ",";
             }
-            // Drops the trailing comma. This assumes at least one device came back.
-            nos = nos.Substring(0, nos.Length - 1);
+            // Drops the trailing comma. An empty device list leaves an empty string.
+            nos = nos.TrimEnd(',');
 
             // Window is [TimeDate, time], i.e. from the end of the last successful cycle to this
             // minute.
@@ -126,9 +144,10 @@ namespace EquipmentCollectionForm
                     }
                     // Output count for this single device over the same window. It is written as
                     // HCount with HResult "OK", stamped with the cycle time.
+                    // A failed output request (its message shown) gives no output row.
                     JsonEquipmentData_JL data = await FindProdByNosAndTime(Url, token, jsonEquipment.data[i].deviceNo, TimeDate, time);
 
-                    for (int j = 0; j < data.data.Count; j++)
+                    for (int j = 0; data.data != null && j < data.data.Count; j++)
                     {
                         JsonData_JL += "{\"HDate\":\"" + time + "\",\"HTechParamName\":\"生产数量\",\"HResult\":\"OK\",\"HCount\":" + data.data[j].prod + ",\"HSourceCode\":\"" + jsonEquipment.data[i].deviceNo + "\"},";
                     }
@@ -180,13 +199,17 @@ namespace EquipmentCollectionForm
                             HEndDate = DateTime.Parse(HEndDate).AddMinutes(1).ToString("yyyy-MM-dd HH:mm:00");
                         }
                         JsonResult_JL HEqDate = await FindDeviceStatusTimeByNo(Url, token, EquipmentStaus.data[i].no, HBegDate, HEndDate);
-                        // The divisions by 60 and 60 treat the returned values as seconds. They
-                        // are done in double before the float cast and formatted to two decimals.
-                        // Example: 57600 gives "16.00" hours.
-                        JsonData_JL += "{\"HDate\":\"" + HEndDate + "\",\"HTechParamName\":\"开机时长\",\"HResult\":\"" + ((float)(HEqDate.data.onlineTime / 60 / 60)).ToString("0.00") + "\",\"HCount\":1,\"HSourceCode\":\"" + EquipmentStaus.data[i].no + "\"},";
-                        JsonData_JL += "{\"HDate\":\"" + HEndDate + "\",\"HTechParamName\":\"关机时长\",\"HResult\":\"" + ((float)(HEqDate.data.offlineTime / 60 / 60)).ToString("0.00") + "\",\"HCount\":1,\"HSourceCode\":\"" + EquipmentStaus.data[i].no + "\"},";
-                        JsonData_JL += "{\"HDate\":\"" + HEndDate + "\",\"HTechParamName\":\"停机时长\",\"HResult\":\"" + ((float)(HEqDate.data.standbyTime / 60 / 60)).ToString("0.00") + "\",\"HCount\":1,\"HSourceCode\":\"" + EquipmentStaus.data[i].no + "\"},";
-                        JsonData_JL += "{\"HDate\":\"" + HEndDate + "\",\"HTechParamName\":\"运行时长\",\"HResult\":\"" + ((float)(HEqDate.data.runTime / 60 / 60)).ToString("0.00") + "\",\"HCount\":1,\"HSourceCode\":\"" + EquipmentStaus.data[i].no + "\"},";
+                        // A failed duration request (its message shown) gives no duration rows.
+                        if (HEqDate?.data != null)
+                        {
+                            // The divisions by 60 and 60 treat the returned values as seconds. They
+                            // are done in double before the float cast and formatted to two decimals.
+                            // Example: 57600 gives "16.00" hours.
+                            JsonData_JL += "{\"HDate\":\"" + HEndDate + "\",\"HTechParamName\":\"开机时长\",\"HResult\":\"" + ((float)(HEqDate.data.onlineTime / 60 / 60)).ToString("0.00") + "\",\"HCount\":1,\"HSourceCode\":\"" + EquipmentStaus.data[i].no + "\"},";
+                            JsonData_JL += "{\"HDate\":\"" + HEndDate + "\",\"HTechParamName\":\"关机时长\",\"HResult\":\"" + ((float)(HEqDate.data.offlineTime / 60 / 60)).ToString("0.00") + "\",\"HCount\":1,\"HSourceCode\":\"" + EquipmentStaus.data[i].no + "\"},";
+                            JsonData_JL += "{\"HDate\":\"" + HEndDate + "\",\"HTechParamName\":\"停机时长\",\"HResult\":\"" + ((float)(HEqDate.data.standbyTime / 60 / 60)).ToString("0.00") + "\",\"HCount\":1,\"HSourceCode\":\"" + EquipmentStaus.data[i].no + "\"},";
+                            JsonData_JL += "{\"HDate\":\"" + HEndDate + "\",\"HTechParamName\":\"运行时长\",\"HResult\":\"" + ((float)(HEqDate.data.runTime / 60 / 60)).ToString("0.00") + "\",\"HCount\":1,\"HSourceCode\":\"" + EquipmentStaus.data[i].no + "\"},";
+                        }
                     }
 
                     string staus = "";
@@ -248,8 +271,9 @@ namespace EquipmentCollectionForm
             }
 
             CustomWriteLog("04", DateTime.Now.ToString("yyyy-MM-dd"), "Vlog", true);
-            // Removes the comma after the last row so the string closes as valid JSON.
-            JsonData_JL = JsonData_JL.Substring(0, JsonData_JL.Length - 1);
+            // Removes the comma after the last row so the string closes as valid JSON; with no row
+            // the opening '[' stays and the list is empty.
+            JsonData_JL = JsonData_JL.TrimEnd(',');
             JsonData_JL += "]}";
             CustomWriteLog("结束所有", DateTime.Now.ToString("yyyy-MM-dd"), "Vlog", true);
             DataSave(JsonData_JL);
@@ -319,6 +343,11 @@ namespace EquipmentCollectionForm
 
             // 发送POST请求并获取响应
             JsonResult_JL jsonResult = await getUrl(urls, formData);
+            // A failed login has shown its message; nothing is reported this time.
+            if (jsonResult?.data == null)
+            {
+                return;
+            }
 
             // Unlike the one-minute cycle, seconds are kept here.
             string time = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
@@ -340,7 +369,7 @@ namespace EquipmentCollectionForm
                 // the outer literal.
                 nos += "''" + SqlText(SqlText(jsonEquipment.data[i].no)) + "'',";
             }
-            nos = nos.Substring(0, nos.Length - 1);
+            nos = nos.TrimEnd(',');
 
             CustomWriteLog("产量汇报单，设备编码：'" + nos + "'", DateTime.Now.ToString("yyyy-MM-dd"), "Vlog", true);
 
@@ -361,8 +390,9 @@ namespace EquipmentCollectionForm
                     string HEndDate = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
                     jsonEquipment = await FindProdByNosAndTime(Url, token, nos, HBegDate, HEndDate);
                     // Only the first element of data is read. A report is added only for a
-                    // positive count, so zero output writes nothing.
-                    if (decimal.Parse(jsonEquipment.data[0].prod) > 0)
+                    // positive count, so zero output, a failed request or an empty list writes
+                    // nothing.
+                    if (jsonEquipment.data != null && jsonEquipment.data.Count > 0 && decimal.Parse(jsonEquipment.data[0].prod) > 0)
                     {
                         // HICMInterID is put in unquoted, so the procedure receives it as a
                         // number.
@@ -383,31 +413,35 @@ namespace EquipmentCollectionForm
 
         #region getUrl 请求公共方法
         /// <summary>
-        /// Any non-success status returns an empty JsonResult_JL whose data is null. Callers that
-        /// read data.token will then fail.
+        /// Any non-success status or failed request shows a message box and returns an empty
+        /// JsonResult_JL whose data is null, so callers check data before reading data.token.
         /// </summary>
         public async Task<JsonResult_JL> getUrl(string url, FormUrlEncodedContent formData)
         {
             using (var client = new HttpClient())
             {
-                // 发送POST请求并获取响应  
-                HttpResponseMessage response = await client.PostAsync(url, formData);
-
-
-
                 Dictionary<object, object> dic = new Dictionary<object, object>();
                 string responseBody;
                 JsonResult_JL jsonResult = new JsonResult_JL();
-                if (response.IsSuccessStatusCode)
+                try
                 {
-                    // 读取内容为字符流  
-                    responseBody = await response.Content.ReadAsStringAsync();
-                    jsonResult = JsonConvert.DeserializeObject<JsonResult_JL>(responseBody);
+                    // 发送POST请求并获取响应  
+                    HttpResponseMessage response = await client.PostAsync(url, formData);
+                    if (response.IsSuccessStatusCode)
+                    {
+                        // 读取内容为字符流  
+                        responseBody = await response.Content.ReadAsStringAsync();
+                        jsonResult = JsonConvert.DeserializeObject<JsonResult_JL>(responseBody);
 
+                    }
+                    else
+                    {
+                        MessageBox.Show("请求失败，状态码：" + response.StatusCode);
+                    }
                 }
-                else
+                catch (Exception ex)
                 {
-                    MessageBox.Show("请求失败，状态码：" + response.StatusCode);
+                    MessageBox.Show("请求报错:" + ex.Message);
                 }
                 return jsonResult;
             }

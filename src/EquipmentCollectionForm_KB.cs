@@ -40,37 +40,59 @@ namespace EquipmentCollectionForm
         /// 修改时间Table_MY  所需时间记录
         /// </summary>
         public string TimeDate = "";
+        /// <summary>
+        /// 采集是否正在执行
+        /// </summary>
+        private bool _isCollecting = false;
         private void btnWB_Click(object sender, EventArgs e)
         {
             MessageBox.Show("数据读取中...", "操作提示");
         }
         /// <summary>
         /// Runs every 60 s. It is async void and awaits network calls, so a slow run can still be
-        /// in progress when the next tick starts.
+        /// in progress when the next tick starts; such a tick returns at once, so that two runs
+        /// never ask for the same window.
         /// </summary>
         private async void timer_Tick(object sender, EventArgs e)
         {
-            //获取需要提交的json记录
-            string Url = DBHelper.GetConfigKey(AppDomain.CurrentDomain.BaseDirectory + "Config/SQLAPI.config", "sUrl");
-            //公钥登录接口
-            string urls = Url + EquipmentType_KB.One;
-            var formData = new FormUrlEncodedContent(new[]
-                        {
-                            new KeyValuePair<string, string>("userName", "admin"),
-                            new KeyValuePair<string, string>("password", "<password>")
-                        });
-            //获取 AccessToken
-            JsonResult_KB jsonResult = await getUrl(urls, formData);
-            // Seconds are zeroed so that each window ends on a minute boundary. The next window
-            // reuses this value as its start, so the windows neither overlap nor leave gaps.
-            string time = DateTime.Now.ToString("yyyy-MM-dd HH:mm:00");
-            SaveInjectionMoldingMachine(jsonResult.data.token, Url, time);
+            if (_isCollecting)
+            {
+                return;
+            }
+            _isCollecting = true;
+            try
+            {
+                //获取需要提交的json记录
+                string Url = DBHelper.GetConfigKey(AppDomain.CurrentDomain.BaseDirectory + "Config/SQLAPI.config", "sUrl");
+                //公钥登录接口
+                string urls = Url + EquipmentType_KB.One;
+                var formData = new FormUrlEncodedContent(new[]
+                            {
+                                new KeyValuePair<string, string>("userName", DBHelper.GetConfigKey(AppDomain.CurrentDomain.BaseDirectory + "Config/SQLAPI.config", "sApiUser")),
+                                new KeyValuePair<string, string>("password", DBHelper.GetConfigKey(AppDomain.CurrentDomain.BaseDirectory + "Config/SQLAPI.config", "sApiPassword"))
+                            });
+                //获取 AccessToken
+                JsonResult_KB jsonResult = await getUrl(urls, formData);
+                // A failed login has shown its message; nothing is collected this minute.
+                if (jsonResult?.data == null)
+                {
+                    return;
+                }
+                // Seconds are zeroed so that each window ends on a minute boundary. The next window
+                // reuses this value as its start, so the windows neither overlap nor leave gaps.
+                string time = DateTime.Now.ToString("yyyy-MM-dd HH:mm:00");
+                await SaveInjectionMoldingMachine(jsonResult.data.token, Url, time);
+            }
+            finally
+            {
+                _isCollecting = false;
+            }
         }
         /// <summary>
         /// Collects parameters, output, status, durations and material codes into one JSON text and
         /// saves it. The token must already be valid.
         /// </summary>
-        public async void SaveInjectionMoldingMachine(string token, string Url, string time)
+        public async Task SaveInjectionMoldingMachine(string token, string Url, string time)
         {
             // On the first run the window starts now, with seconds kept. It then runs up to the
             // minute-truncated tick time, so the first window can be shorter than a minute.
@@ -94,8 +116,8 @@ namespace EquipmentCollectionForm
                     nos += jsonResult.data[i].no + ",";
                 }
                 // Drops the trailing comma, so "A,B," becomes "A,B". An empty device list leaves
-                // an empty string here, and Substring(0, -1) throws ArgumentOutOfRangeException.
-                nos = nos.Substring(0, nos.Length - 1);
+                // an empty string.
+                nos = nos.TrimEnd(',');
                 //设备产量
                 JsonEquipmentData_KB jsonEquipment = await FindAllDevicePropsDetailByTimeRange(Url, token, nos, TimeDate, time);
                 // Every record appended below uses the same five fields, so DataSave can read them
@@ -132,9 +154,8 @@ namespace EquipmentCollectionForm
                 {
                     //根据设备编码 读取设备产量
                     JsonEquipmentData_KB data = await FindProdByNosAndTime(Url, token, jsonResult.data[i].no, TimeDate, time);
-                    // The response is read without a null check, so this expects a data list to be
-                    // present.
-                    for (int j = 0; j < data.data.Count; j++)
+                    // A failed output request (its message shown) gives no output row.
+                    for (int j = 0; data.data != null && j < data.data.Count; j++)
                     {
                         // Here HCount holds the output count itself, unquoted, while HResult is
                         // fixed to OK.
@@ -171,21 +192,25 @@ namespace EquipmentCollectionForm
                                 HEndDate = DateTime.Parse(HEndDate).AddMinutes(1).ToString("yyyy-MM-dd HH:mm:00");
                             }
                             JsonResult_KB HEqDate = await FindDeviceStatusTimeByNo(Url, token, EquipmentStaus.data[i].no, HBegDate, HEndDate);
-                            // The service gives these durations in seconds, and they are logged
-                            // and stored as hours with two decimals. For example, 5400 s / 60 / 60
-                            // = 1.50.
-                            CustomWriteLog("设备开机时长: 开机时长" + ((float)(HEqDate.data.onlineTime / 60.0 / 60.0)).ToString("0.00") + "  " + EquipmentStaus.data[i].no, DateTime.Now.ToString("yyyy-MM-dd"), "Vlog");
-                            CustomWriteLog("设备关机时长: 关机时长" + ((float)(HEqDate.data.offlineTime / 60.0 / 60.0)).ToString("0.00") + "  " + EquipmentStaus.data[i].no, DateTime.Now.ToString("yyyy-MM-dd"), "Vlog");
-                            CustomWriteLog("设备停机时长: 停机时长" + ((float)(HEqDate.data.standbyTime / 60.0 / 60.0)).ToString("0.00") + "  " + EquipmentStaus.data[i].no, DateTime.Now.ToString("yyyy-MM-dd"), "Vlog");
-                            CustomWriteLog("设备运行时长: 运行时长" + ((float)(HEqDate.data.runTime / 60.0 / 60.0)).ToString("0.00") + "  " + EquipmentStaus.data[i].no, DateTime.Now.ToString("yyyy-MM-dd"), "Vlog");
-                            JsonData_KB = JsonData_KB + "{\"HDate\":\"" + HEndDate + "\",\"HTechParamName\":\"开机时长\",\"HResult\":\"" + ((float)(HEqDate.data.onlineTime / 60.0 / 60.0)).ToString("0.00") +
-                                  "\",\"HCount\":1,\"HSourceCode\":\"" + EquipmentStaus.data[i].no + "\"},";
-                            JsonData_KB = JsonData_KB + "{\"HDate\":\"" + HEndDate + "\",\"HTechParamName\":\"关机时长\",\"HResult\":\"" + ((float)(HEqDate.data.offlineTime / 60.0 / 60.0)).ToString("0.00") +
-                                  "\",\"HCount\":1,\"HSourceCode\":\"" + EquipmentStaus.data[i].no + "\"},";
-                            JsonData_KB = JsonData_KB + "{\"HDate\":\"" + HEndDate + "\",\"HTechParamName\":\"停机时长\",\"HResult\":\"" + ((float)(HEqDate.data.standbyTime / 60.0 / 60.0)).ToString("0.00") +
-                                   "\",\"HCount\":1,\"HSourceCode\":\"" + EquipmentStaus.data[i].no + "\"},";
-                            JsonData_KB = JsonData_KB + "{\"HDate\":\"" + HEndDate + "\",\"HTechParamName\":\"运行时长\",\"HResult\":\"" + ((float)(HEqDate.data.runTime / 60.0 / 60.0)).ToString("0.00") +
-                                  "\",\"HCount\":1,\"HSourceCode\":\"" + EquipmentStaus.data[i].no + "\"},";
+                            // A failed duration request (its message shown) gives no duration rows.
+                            if (HEqDate?.data != null)
+                            {
+                                // The service gives these durations in seconds, and they are logged
+                                // and stored as hours with two decimals. For example, 5400 s / 60 / 60
+                                // = 1.50.
+                                CustomWriteLog("设备开机时长: 开机时长" + ((float)(HEqDate.data.onlineTime / 60.0 / 60.0)).ToString("0.00") + "  " + EquipmentStaus.data[i].no, DateTime.Now.ToString("yyyy-MM-dd"), "Vlog");
+                                CustomWriteLog("设备关机时长: 关机时长" + ((float)(HEqDate.data.offlineTime / 60.0 / 60.0)).ToString("0.00") + "  " + EquipmentStaus.data[i].no, DateTime.Now.ToString("yyyy-MM-dd"), "Vlog");
+                                CustomWriteLog("设备停机时长: 停机时长" + ((float)(HEqDate.data.standbyTime / 60.0 / 60.0)).ToString("0.00") + "  " + EquipmentStaus.data[i].no, DateTime.Now.ToString("yyyy-MM-dd"), "Vlog");
+                                CustomWriteLog("设备运行时长: 运行时长" + ((float)(HEqDate.data.runTime / 60.0 / 60.0)).ToString("0.00") + "  " + EquipmentStaus.data[i].no, DateTime.Now.ToString("yyyy-MM-dd"), "Vlog");
+                                JsonData_KB = JsonData_KB + "{\"HDate\":\"" + HEndDate + "\",\"HTechParamName\":\"开机时长\",\"HResult\":\"" + ((float)(HEqDate.data.onlineTime / 60.0 / 60.0)).ToString("0.00") +
+                                      "\",\"HCount\":1,\"HSourceCode\":\"" + EquipmentStaus.data[i].no + "\"},";
+                                JsonData_KB = JsonData_KB + "{\"HDate\":\"" + HEndDate + "\",\"HTechParamName\":\"关机时长\",\"HResult\":\"" + ((float)(HEqDate.data.offlineTime / 60.0 / 60.0)).ToString("0.00") +
+                                      "\",\"HCount\":1,\"HSourceCode\":\"" + EquipmentStaus.data[i].no + "\"},";
+                                JsonData_KB = JsonData_KB + "{\"HDate\":\"" + HEndDate + "\",\"HTechParamName\":\"停机时长\",\"HResult\":\"" + ((float)(HEqDate.data.standbyTime / 60.0 / 60.0)).ToString("0.00") +
+                                       "\",\"HCount\":1,\"HSourceCode\":\"" + EquipmentStaus.data[i].no + "\"},";
+                                JsonData_KB = JsonData_KB + "{\"HDate\":\"" + HEndDate + "\",\"HTechParamName\":\"运行时长\",\"HResult\":\"" + ((float)(HEqDate.data.runTime / 60.0 / 60.0)).ToString("0.00") +
+                                      "\",\"HCount\":1,\"HSourceCode\":\"" + EquipmentStaus.data[i].no + "\"},";
+                            }
                         }
 
                         string staus = "";
@@ -252,9 +277,9 @@ namespace EquipmentCollectionForm
                     }
                 }
                 CustomWriteLog("04", DateTime.Now.ToString("yyyy-MM-dd"), "Vlog");
-                // Drops the comma after the last record. At least one record must have been added:
-                // with none, this cuts the opening '[' and the text no longer parses in DataSave.
-                JsonData_KB = JsonData_KB.Substring(0, JsonData_KB.Length - 1);
+                // Drops the comma after the last record. With none, the opening '[' stays and the
+                // list is empty.
+                JsonData_KB = JsonData_KB.TrimEnd(',');
                 JsonData_KB += "]}";
                 CustomWriteLog("结束所有", DateTime.Now.ToString("yyyy-MM-dd"), "Vlog");
                 //存盘
@@ -313,11 +338,16 @@ namespace EquipmentCollectionForm
             string urls = Url + EquipmentType_KB.One;
             var formData = new FormUrlEncodedContent(new[]
                         {
-                            new KeyValuePair<string, string>("userName", "admin"),
-                            new KeyValuePair<string, string>("password", "<password>")
+                            new KeyValuePair<string, string>("userName", DBHelper.GetConfigKey(AppDomain.CurrentDomain.BaseDirectory + "Config/SQLAPI.config", "sApiUser")),
+                            new KeyValuePair<string, string>("password", DBHelper.GetConfigKey(AppDomain.CurrentDomain.BaseDirectory + "Config/SQLAPI.config", "sApiPassword"))
                         });
             //获取 AccessToken
             JsonResult_KB jsonResult = await getUrl(urls, formData);
+            // A failed login has shown its message; nothing is reported this time.
+            if (jsonResult?.data == null)
+            {
+                return;
+            }
             string time = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
             string token = jsonResult.data.token;
             ////设备列表
@@ -338,8 +368,8 @@ namespace EquipmentCollectionForm
                     // into four quote characters.
                     nos += "''" + SqlText(SqlText(jsonEquipment.data[i].no)) + "'',";
                 }
-                // As in the other timer, this throws when the device list is empty.
-                nos = nos.Substring(0, nos.Length - 1);
+                // Drops the trailing comma, as in the other timer.
+                nos = nos.TrimEnd(',');
                 CustomWriteLog("产量汇报单，设备编码：'" + nos + "'", DateTime.Now.ToString("yyyy-MM-dd"), "Vlog", true);
                 //获取工单信息
                 DataSet ds = oCN.RunProcReturn($"exec h_p_Sc_TimeICMOReporList '{nos}'", "h_p_Sc_TimeICMOReporList");
@@ -359,9 +389,10 @@ namespace EquipmentCollectionForm
                         //设备产量
                         jsonEquipment = await FindProdByNosAndTime(Url, token, nos, HBegDate, HEndDate);
                         // Only the first entry of the response is read. A count of zero or below
-                        // posts no report. This Parse uses the current culture, while the value
-                        // actually sent is parsed again with the invariant culture.
-                        if (decimal.Parse(jsonEquipment.data[0].prod) > 0)
+                        // posts no report, nor does a failed request or an empty list. This Parse
+                        // uses the current culture, while the value actually sent is parsed again
+                        // with the invariant culture.
+                        if (jsonEquipment.data != null && jsonEquipment.data.Count > 0 && decimal.Parse(jsonEquipment.data[0].prod) > 0)
                         {
                             // The value is reformatted with the invariant culture so that the
                             // decimal point in the exec text is always '.'.
@@ -388,7 +419,7 @@ namespace EquipmentCollectionForm
                         string HEndDate = DateTime.Parse(dt.Rows[i]["结束日期"].ToString()).ToString("yyyy-MM-dd HH:mm:ss");
                         //设备产量
                         jsonEquipment = await FindProdByNosAndTime(Url, token, nos, HBegDate, HEndDate);
-                        if (decimal.Parse(jsonEquipment.data[0].prod) > 0)
+                        if (jsonEquipment.data != null && jsonEquipment.data.Count > 0 && decimal.Parse(jsonEquipment.data[0].prod) > 0)
                         {
                             string prodValue = decimal.Parse(jsonEquipment.data[0].prod, NumberStyles.Number, CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture);
                             oCN.RunProc("exec h_p_Sc_AddTimeICMORepor " + HICMInterID + "," + prodValue + ",'" + HEndDate + "'");
@@ -417,21 +448,28 @@ namespace EquipmentCollectionForm
         /// <returns></returns>
         public async Task<JsonResult_KB> getUrl(string url, FormUrlEncodedContent formData)
         {
-            // A non-success status shows a message box and returns a new default JsonResult_KB,
-            // not the parsed body. Exceptions from PostAsync are not caught here.
+            // A non-success status or a failed request shows a message box and returns a new
+            // default JsonResult_KB, whose data is null, not the parsed body.
             using (HttpClient client = new HttpClient())
             {
-                HttpResponseMessage response = await client.PostAsync(url, formData);
                 Dictionary<object, object> dic = new Dictionary<object, object>();
                 JsonResult_KB jsonResult = new JsonResult_KB();
-                if (response.IsSuccessStatusCode)
+                try
                 {
-                    string responseBody = await response.Content.ReadAsStringAsync();
-                    jsonResult = JsonConvert.DeserializeObject<JsonResult_KB>(responseBody);
+                    HttpResponseMessage response = await client.PostAsync(url, formData);
+                    if (response.IsSuccessStatusCode)
+                    {
+                        string responseBody = await response.Content.ReadAsStringAsync();
+                        jsonResult = JsonConvert.DeserializeObject<JsonResult_KB>(responseBody);
+                    }
+                    else
+                    {
+                        MessageBox.Show("请求失败，状态码：" + response.StatusCode);
+                    }
                 }
-                else
+                catch (Exception ex)
                 {
-                    MessageBox.Show("请求失败，状态码：" + response.StatusCode);
+                    MessageBox.Show("请求报错:" + ex.Message);
                 }
                 return jsonResult;
             }
@@ -530,8 +568,8 @@ namespace EquipmentCollectionForm
             string urls = url + EquipmentType_KB.One;
             var formData = new FormUrlEncodedContent(new[]
                    {
-                        new KeyValuePair<string, string>("userName", "admin"),
-                        new KeyValuePair<string, string>("password", "<password>")
+                        new KeyValuePair<string, string>("userName", DBHelper.GetConfigKey(AppDomain.CurrentDomain.BaseDirectory + "Config/SQLAPI.config", "sApiUser")),
+                        new KeyValuePair<string, string>("password", DBHelper.GetConfigKey(AppDomain.CurrentDomain.BaseDirectory + "Config/SQLAPI.config", "sApiPassword"))
                     });
             //获取 AccessToken
             JsonResult_KB jsonResult = await getUrl(urls, formData);

@@ -6,17 +6,24 @@ using Mono.Data.Sqlite;
 
 namespace System.Data.SqlClient
 {
+    public enum SqlBulkCopyOptions
+    {
+        Default = 0
+    }
+
     /// <summary>
-    /// Writes a DataTable's rows into DestinationTableName through the column mappings, in one
-    /// transaction, so a failed copy leaves no row behind.
+    /// Writes a DataTable's rows into DestinationTableName through the column mappings, in the
+    /// caller's transaction.
     /// </summary>
     public class SqlBulkCopy : IDisposable
     {
         private readonly SqlConnection connection;
+        private readonly SqlTransaction transaction;
 
-        public SqlBulkCopy(SqlConnection connection)
+        public SqlBulkCopy(SqlConnection connection, SqlBulkCopyOptions copyOptions, SqlTransaction externalTransaction)
         {
             this.connection = connection;
+            transaction = externalTransaction;
             ColumnMappings = new SqlBulkCopyColumnMappingCollection();
         }
 
@@ -29,20 +36,16 @@ namespace System.Data.SqlClient
         {
             string sql = "insert into " + DestinationTableName + "(" + string.Join(",", ColumnMappings.Select(m => m.Value))
                 + ") values(" + string.Join(",", ColumnMappings.Select((m, i) => "@p" + i)) + ")";
-            using (SqliteTransaction transaction = connection.Inner.BeginTransaction())
+            foreach (DataRow row in table.Rows)
             {
-                foreach (DataRow row in table.Rows)
+                using (SqliteCommand cmd = new SqliteCommand(sql, connection.Inner, transaction.Inner))
                 {
-                    using (SqliteCommand cmd = new SqliteCommand(sql, connection.Inner, transaction))
-                    {
-                        cmd.CommandTimeout = BulkCopyTimeout;
-                        int i = 0;
-                        foreach (KeyValuePair<string, string> mapping in ColumnMappings)
-                            cmd.Parameters.AddWithValue("@p" + i++, row[mapping.Key]);
-                        cmd.ExecuteNonQuery();
-                    }
+                    cmd.CommandTimeout = BulkCopyTimeout;
+                    int i = 0;
+                    foreach (KeyValuePair<string, string> mapping in ColumnMappings)
+                        cmd.Parameters.AddWithValue("@p" + i++, row[mapping.Key]);
+                    cmd.ExecuteNonQuery();
                 }
-                transaction.Commit();
             }
         }
 

@@ -10,9 +10,11 @@ using Mono.Data.Sqlite;
 namespace System.Data.SqlClient
 {
     /// <summary>
-    /// Sends the program's SQL as it is, translating only what SQLite lacks: getdate(), with(nolock)
-    /// and "exec NAME args", which runs db/NAME.sql with the arguments bound, in order, to the
-    /// @names on that script's first line.
+    /// Sends the program's SQL as it is, translating only what SQLite lacks: getdate(), the table
+    /// hints with(nolock) and with(updlock,holdlock) (a transaction here holds the database's write
+    /// lock from its start, which keeps out other writers as those locks would), and "exec NAME
+    /// args", which runs db/NAME.sql with the arguments bound, in order, to the @names on that
+    /// script's first line.
     /// </summary>
     public class SqlCommand
     {
@@ -42,7 +44,7 @@ namespace System.Data.SqlClient
             cmd.CommandTimeout = CommandTimeout;
             if (Transaction != null && !Transaction.Completed)
                 cmd.Transaction = Transaction.Inner;
-            string sql = Regex.Replace(CommandText, @"(?i)with\s*\(\s*nolock\s*\)", "");
+            string sql = Regex.Replace(CommandText, @"(?i)with\s*\(\s*(nolock|updlock|holdlock)(\s*,\s*(nolock|updlock|holdlock))*\s*\)", "");
             sql = Regex.Replace(sql, @"(?i)getdate\s*\(\s*\)", "datetime('now','localtime')");
             Match exec = Regex.Match(sql, @"^\s*exec\s+(\w+)(.*)$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
             if (!exec.Success)

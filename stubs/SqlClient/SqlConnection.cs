@@ -62,7 +62,7 @@ namespace System.Data.SqlClient
         }
     }
 
-    public class SqlTransaction
+    public class SqlTransaction : IDisposable
     {
         internal readonly SqliteTransaction Inner;
         /// <summary>After Commit or Rollback a command given this transaction runs outside any.</summary>
@@ -83,6 +83,13 @@ namespace System.Data.SqlClient
         {
             Inner.Rollback();
             Completed = true;
+        }
+
+        /// <summary>Rolls back a transaction that was neither committed nor rolled back.</summary>
+        public void Dispose()
+        {
+            if (!Completed)
+                Rollback();
         }
     }
 }

@@ -107,6 +107,15 @@ namespace EquipmentCollectionForm.Tests
                 new[] { db.CreateBillCode("7519", ref sReturn, false), db.CreateBillCode("7519", ref sReturn, true), db.CreateBillCode("7519", ref sReturn, false) });
             Assert.Equal(new[] { "SN00001", "SN00002" }, new[] { db.CreateBillCode("A0", ref sReturn, true), db.CreateBillCode("A0", ref sReturn, false) });
             Assert.Equal("YM" + DateTime.Today.ToString("yyMM") + "001", db.CreateBillCode("A1", ref sReturn, false));
+
+            // Two makers drawing numbers at the same time never get the same one.
+            string[][] drawn = new[] { "A0", "A0" }.AsParallel().Select(code =>
+            {
+                DBHelper maker = new DBHelper();
+                string sErr = "";
+                return Enumerable.Range(0, 20).Select(i => maker.CreateBillCode(code, ref sErr, true)).ToArray();
+            }).ToArray();
+            Assert.Equal(40, drawn.SelectMany(codes => codes).Distinct().Count());
         }
 
         [Fact]
@@ -155,7 +164,7 @@ namespace EquipmentCollectionForm.Tests
         }
 
         [Fact]
-        public void FullNutInspectionSaveIsRefusedForAMaterialWithoutQcScheme()
+        public void FullNutInspectionSaveIsRefusedWithoutQcSchemeAndRolledBackOnABadReading()
         {
             EquipmentCollectionForm form = Confirmed();
             Ctl(form, "txtHMaterNumber").Text = "NO-SCHEME";
@@ -168,6 +177,20 @@ namespace EquipmentCollectionForm.Tests
             Assert.Equal("当前物料没有对应的检验方案!", Messages.Single());
             Assert.True(Ctl(form, "btnSave").Enabled);
             Assert.Empty(Rows("select * from QC_StockCheckBillMain"));
+
+            // A thread-data flag of 1.5 fails the save after its first rows are written.
+            form = Confirmed();
+            Ctl(form, "txtBegin").Text = Text(Minute.AddMinutes(-2));
+            Ctl(form, "txtEnd").Text = Text(Minute);
+            json read = form.Xt_CSVReadText(new[] { Csv(CsvRow(Minute.AddMinutes(-1), "6.05,6.10,1.5,1,1,1")) }, 1);
+            typeof(EquipmentCollectionForm).GetField("dt", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(form, read.dataTable);
+            form.SaveFullInspectionOfNuts(Wait(form.FindAccessToken(Url)).data.token, Url);
+            Until(() => Messages.Count > 1);
+
+            Assert.StartsWith("保存失败!", Messages.Last());
+            // Nothing of it stays, and the database is free for the next writer.
+            Run("insert into Gy_Employee values (2, '0002', '李四')");
+            Assert.Empty(Rows("select * from QC_StockCheckBillSub_ValueGrid"));
         }
 
         /// <summary>Chooses a device entry, confirms the collection, and dates its begin minutes back.</summary>
@@ -201,6 +224,8 @@ namespace EquipmentCollectionForm.Tests
             Assert.Equal(new[] { 1m * minutes }, Collected("CMR-ZZ-SE-001", "NG数量").Select(r => Convert.ToDecimal(r["HCount"])));
             Assert.Equal(Text(begin), Collected("CMR-ZZ-SE-001", "生产周期")[0]["HCreateTime"]);
             Assert.Equal(begin.AddMinutes(minutes), DateTime.Parse(form.TimeDate));
+            // The timer goes on for the next minute.
+            Assert.True(((System.Windows.Forms.Timer)Field(form, "timer")).Enabled);
         }
 
         [Fact]
@@ -221,6 +246,33 @@ namespace EquipmentCollectionForm.Tests
             Assert.Empty(Collected("KB01ZD01", "开机时长"));
             Assert.Equal("LM-M6", Collected("CMR-ZS-SE-ZSJ07", "物料代码").Single()["HResult"]);
             Assert.NotEmpty(Collected("CMR-ZZ-SE-001", "生产周期"));
+        }
+
+        /// <summary>Raises both ticks and 保存 (which asks first), each until its last message box.</summary>
+        private void TicksAndSave(EquipmentCollectionForm form)
+        {
+            RaiseUntilMessage(form, "timer_Tick");
+            RaiseUntilMessage(form, "Time_CLHB_Tick");
+            RaiseUntilMessage(form, "btnSave_Click", 2);
+        }
+
+        [Fact]
+        public void TicksAndSaveShowAFailedLoginAndCollectNothing()
+        {
+            EquipmentCollectionForm form = Collecting(1, 2);
+            ((System.Windows.Forms.Timer)Field(form, "timer")).Enabled = false;
+            // First nothing listens at the service's address, then the service answers 500.
+            Configure("http://127.0.0.1:" + MonitorFixture.FreePort());
+            TicksAndSave(form);
+            Failing("findAccessToken");
+            TicksAndSave(form);
+            Pump(500);
+
+            string[] failures = Messages.Skip(1).Where(m => m != "确认保存?").ToArray();
+            Assert.All(failures.Take(3), m => Assert.StartsWith("请求报错:", m));
+            Assert.Equal(Enumerable.Repeat("请求失败，状态码：InternalServerError", 3), failures.Skip(3));
+            Assert.Equal("", form.TimeDate);
+            Assert.Empty(Rows("select * from Sb_EquipMentCollectionTechParam_Temp"));
         }
 
         [Fact]

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
 using System.Data;
 using System.IO;
 using System.Linq;
@@ -27,15 +29,30 @@ namespace EquipmentCollectionForm.Tests
             return form;
         }
 
-        /// <summary>Runs a plant screen's minute tick over the three minutes after its TimeDate.</summary>
-        private void MinuteTick<T>() where T : Form, new()
+        /// <summary>
+        /// Runs a plant screen's minute tick over the three minutes after its TimeDate; with two
+        /// ticks, the second comes while the first still waits on the service.
+        /// </summary>
+        private void MinuteTick<T>(int ticks = 1) where T : Form, new()
         {
             T form = Plant<T>();
             FieldInfo timeDate = typeof(T).GetField("TimeDate");
             string begin = Text(Minute.AddMinutes(-3));
             timeDate.SetValue(form, begin);
-            Raise(form, "timer_Tick");
+            for (int i = 0; i < ticks; i++)
+                Raise(form, "timer_Tick");
             Until(() => (string)timeDate.GetValue(form) != begin);
+            Pump(ticks > 1 ? 1000 : 0);
+        }
+
+        /// <summary>Raises both ticks of each screen, each until the message box it ends with.</summary>
+        private void BothTicks(params Form[] forms)
+        {
+            foreach (Form form in forms)
+            {
+                RaiseUntilMessage(form, "timer_Tick");
+                RaiseUntilMessage(form, "Time_CLHB_Tick");
+            }
         }
 
         private void ReportTick<T>() where T : Form, new()
@@ -85,7 +102,8 @@ namespace EquipmentCollectionForm.Tests
         [Fact]
         public void KBMinuteTickWritesParameterOutputStatusDurationAndMaterialRows()
         {
-            MinuteTick<EquipmentCollectionForm_KB>();
+            // A tick that comes while the run before it is still going is skipped.
+            MinuteTick<EquipmentCollectionForm_KB>(2);
 
             DataRow[] moulding = Collected("KB01ZD01", "托模时间");
             Assert.InRange(moulding.Length, 3, 4);
@@ -102,6 +120,42 @@ namespace EquipmentCollectionForm.Tests
         public void KBReportTickReportsTheRunningOrder()
         {
             ReportTick<EquipmentCollectionForm_KB>();
+        }
+
+        [Fact]
+        public void JiuLingAndKBTicksShowAFailedLoginAndCollectNothing()
+        {
+            EquipmentCollectionForm_JiuLing jiuLing = Plant<EquipmentCollectionForm_JiuLing>();
+            EquipmentCollectionForm_KB kb = Plant<EquipmentCollectionForm_KB>();
+            // First nothing listens at the service's address, then the service answers 500.
+            Configure("http://127.0.0.1:" + MonitorFixture.FreePort());
+            BothTicks(jiuLing, kb);
+            Assert.All(Messages, m => Assert.StartsWith("请求报错:", m));
+            Failing("findAccessToken");
+            BothTicks(jiuLing, kb);
+            Pump(500);
+
+            Assert.Equal(Enumerable.Repeat("请求失败，状态码：InternalServerError", 4), Messages.Skip(4));
+            Assert.Equal("", jiuLing.TimeDate + kb.TimeDate);
+            Assert.Empty(Rows("select * from Sb_EquipMentCollectionTechParam_Temp"));
+        }
+
+        [Fact]
+        public void JiuLingAndKBSaveTheRestWhenOutputAndDurationRequestsFail()
+        {
+            Failing("findProdByNosAndTime", "findDeviceStatusTimeByNo");
+            MinuteTick<EquipmentCollectionForm_JiuLing>();
+            MinuteTick<EquipmentCollectionForm_KB>();
+            // Each screen saves the parameters and the status of every device.
+            Assert.InRange(Collected("JS_ZS_9", "托模时间").Length, 6, 8);
+            Assert.Equal(new object[] { "离线", "离线" }, Collected("KBCY01", "开关机状态").Select(r => r["HResult"]));
+            Assert.Empty(Rows("select * from Sb_EquipMentCollectionTechParam_Temp where HTechParamName in ('生产数量', '开机时长')"));
+
+            // The production reports of the running order find no output and report nothing.
+            RaiseUntilMessage(Plant<EquipmentCollectionForm_JiuLing>(), "Time_CLHB_Tick");
+            RaiseUntilMessage(Plant<EquipmentCollectionForm_KB>(), "Time_CLHB_Tick");
+            Pump(500);
+            Assert.Empty(Rows("select * from Sc_TimeICMOReport"));
         }
 
         [Fact]
@@ -126,6 +180,34 @@ namespace EquipmentCollectionForm.Tests
             Assert.Equal(7, Collected("ZS_01", "开关机状态").Length);
             Assert.Equal(7, Collected("JS_ZS_9", "运行时长").Length);
             Assert.Empty(Collected("KB01ZD01", "运行时长"));
+        }
+
+        [Fact]
+        public void HZTickKeepsItsWindowWhenTheDeviceListFails()
+        {
+            DateTime last = DateTime.Now.AddMinutes(-5);
+            File.WriteAllText(LastCollectTimeFile, JsonConvert.SerializeObject(new LastCollectTimeData { LastCollectTime = last, LastUpdateTime = last }));
+            Failing("findDeviceList");
+            EquipmentCollectionForm_HZ form = Plant<EquipmentCollectionForm_HZ>();
+
+            Raise(form, "timer_Tick");
+            Until(() => !(bool)Field(form, "_isCollecting"));
+
+            Assert.Equal(last, JsonConvert.DeserializeObject<LastCollectTimeData>(File.ReadAllText(LastCollectTimeFile)).LastCollectTime);
+            Assert.Empty(Rows("select * from Sb_EquipMentCollectionTechParam_Temp"));
+        }
+
+        [Fact]
+        public void HZDurationsOfAnEarlierDayCountFromThatDaysMidnight()
+        {
+            EquipmentCollectionForm_HZ form = Plant<EquipmentCollectionForm_HZ>();
+            string token = Wait(Call<Task<string>>(form, "GetTokenAsync", Url));
+            List<CollectDataItem> rows = new List<CollectDataItem>();
+
+            Task times = Call<Task>(form, "GetEquipmentTimesAsync", Url, token, "ZS_01", Text(DateTime.Today.AddDays(-1).AddHours(12)), rows);
+            Until(() => times.IsCompleted);
+
+            Assert.Equal("12.00", rows.Single(r => r.ParameterName == "运行时长").Result);
         }
 
         [Fact]
