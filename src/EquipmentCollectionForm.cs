@@ -659,7 +659,7 @@ namespace EquipmentCollectionForm
         }
         public async Task<JsonResult> FindAccessToken(string url)
         {
-            string urls = url + EquipmentType.One;
+            string urls = url + EquipmentType.FindAccessToken;
             var formData = new FormUrlEncodedContent(new[]
             {
                 new KeyValuePair<string, string>("userName", "mes"),
@@ -672,7 +672,7 @@ namespace EquipmentCollectionForm
 
         public async Task<JsonEquipmentData> FindDeviceList(string url, string token)
         {
-            string urls = url + EquipmentType.Two;
+            string urls = url + EquipmentType.FindDeviceList;
             var postData = new StringContent("{\"token\":\"" + token + "\"}", Encoding.UTF8, "application/json");
             JsonEquipmentData jsonResult = await EquipmentList(urls, postData, "POST");
             return jsonResult;
@@ -688,7 +688,7 @@ namespace EquipmentCollectionForm
             // inside the array, and the opening and closing quotes are written around it.
             nos = nos.Replace(",", "\",\"");
             string stringJson = "{\"token\":\"" + token + "\",\"deviceNos\":[\"" + nos + "\"],\"startTime\":\"" + HBegin + "\",\"endTime\":\"" + HEnd + "\",\"basePropIds\":" + basePropIds + "}";
-            string urls = url + EquipmentType.Nine;
+            string urls = url + EquipmentType.FindAllDevicePropsDetailByTimeRange;
             // The token is replaced with *** before the request is logged.
             CustomWriteLog("工艺参数接口：'" + urls + "' 参数值： '" + stringJson.Replace("\"token\":\"" + token + "\"", "\"token\":\"***\"") + "'", System.DateTime.Now.ToString("yyyy-MM-dd"), "Vlog", true);
             var postData = new StringContent(stringJson, Encoding.UTF8, "application/json");
@@ -701,7 +701,7 @@ namespace EquipmentCollectionForm
             // single value.
             string stringJson = "{\"token\":\"" + token + "\",\"deviceNo\":\"" + nos + "\",\"propIds\":[606,173,469,470],\"beginTime\":\"" + HBegin + "\",\"endTime\":\"" + HEnd + "\"}";
             var postData = new StringContent(stringJson, Encoding.UTF8, "application/json");
-            string urls = url + EquipmentType.Seven;
+            string urls = url + EquipmentType.FindDevicePropCalc;
             CustomWriteLog("获取不良数，合数数，可疑数 总数：'" + urls + "' 参数值： '" + stringJson.Replace("\"token\":\"" + token + "\"", "\"token\":\"***\"") + "'", System.DateTime.Now.ToString("yyyy-MM-dd"), "Vlog", true);
             JsonEquipmentData jsonResult = await EquipmentList(urls, postData, "POST");
             return jsonResult;
@@ -717,7 +717,7 @@ namespace EquipmentCollectionForm
             nos = "\"" + nos + "\"";
             string stringJson = "{\"token\":\"" + token + "\",\"nos\":[" + nos + "]}";
             var postData = new StringContent(stringJson, Encoding.UTF8, "application/json");
-            string urls = url + EquipmentType.Three;
+            string urls = url + EquipmentType.FindDeviceStatusByNos;
             CustomWriteLog("设备运行状态：'" + urls + "' 参数值： '" + stringJson.Replace("\"token\":\"" + token + "\"", "\"token\":\"***\"") + "'", System.DateTime.Now.ToString("yyyy-MM-dd"), "Vlog", true);
             JsonEquipmentData jsonResult = await EquipmentList(urls, postData, "POST");
             return jsonResult;
@@ -729,7 +729,7 @@ namespace EquipmentCollectionForm
             nos = "\"" + nos + "\"";
             string stringJson = "{\"token\":\"" + token + "\",\"nos\":[" + nos + "],\"startTime\":\"" + HBegin + "\",\"endTime\":\"" + HEnd + "\"}";
             var postData = new StringContent(stringJson, Encoding.UTF8, "application/json");
-            string urls = url + EquipmentType.Four;
+            string urls = url + EquipmentType.FindProdByNosAndTime;
             CustomWriteLog("设备时间段产量：'" + urls + "' 参数值： '" + stringJson.Replace("\"token\":\"" + token + "\"", "\"token\":\"***\"") + "'", System.DateTime.Now.ToString("yyyy-MM-dd"), "Vlog", true);
             JsonEquipmentData jsonResult = await EquipmentList(urls, postData, "POST");
             return jsonResult;
@@ -743,7 +743,7 @@ namespace EquipmentCollectionForm
             // expected.
             string stringJson = "{\"token\":\"" + token + "\",\"no\":" + nos + ",\"startTime\":\"" + HBegin + "\",\"endTime\":\"" + HEnd + "\"}";
             var postData = new StringContent(stringJson, Encoding.UTF8, "application/json");
-            string urls = url + EquipmentType.Five;
+            string urls = url + EquipmentType.FindDeviceStatusTimeByNo;
             CustomWriteLog("设备运行时间接口：'" + urls + "' 参数值： '" + stringJson.Replace("\"token\":\"" + token + "\"", "\"token\":\"***\"") + "'", System.DateTime.Now.ToString("yyyy-MM-dd"), "Vlog", true);
             JsonResult jsonResult = await EquipResultList(urls, postData, "POST");
             return jsonResult;
@@ -755,7 +755,7 @@ namespace EquipmentCollectionForm
             nos = "\"" + nos + "\"";
             string stringJson = "{\"token\":\"" + token + "\",\"no\":" + nos + ",\"startTime\":\"" + HBegin + "\",\"endTime\":\"" + HEnd + "\"}";
             var postData = new StringContent(stringJson, Encoding.UTF8, "application/json");
-            string urls = url + EquipmentType.Ten;
+            string urls = url + EquipmentType.FindDeviceStatusTimeByNosAndOperationMode;
             CustomWriteLog("注塑机的 开机接口：'" + urls + "' 参数值： '" + stringJson.Replace("\"token\":\"" + token + "\"", "\"token\":\"***\"") + "'", System.DateTime.Now.ToString("yyyy-MM-dd"), "Vlog", true);
             JsonResult jsonResult = await EquipResultList(urls, postData, "POST");
             return jsonResult;
@@ -813,7 +813,7 @@ namespace EquipmentCollectionForm
         private async void timer_Tick(object sender, EventArgs e)
         {
             string Url = DBHelper.GetConfigKey(AppDomain.CurrentDomain.BaseDirectory + @"Config/SQLAPI.config", "sUrl");
-            string urls = Url + EquipmentType.One;
+            string urls = Url + EquipmentType.FindAccessToken;
             var formData = new FormUrlEncodedContent(new[]
             {
                 new KeyValuePair<string, string>("userName", "mes"),
@@ -1171,7 +1171,7 @@ namespace EquipmentCollectionForm
         {
             //加载  Sc_ICMOBillStatus_Tmp  有的生产在制单的工艺路线 把对应当前的采集
             string Url = DBHelper.GetConfigKey(AppDomain.CurrentDomain.BaseDirectory + @"Config/SQLAPI.config", "sUrl");
-            string urls = Url + EquipmentType.One;
+            string urls = Url + EquipmentType.FindAccessToken;
             var formData = new FormUrlEncodedContent(new[]
             {
                 new KeyValuePair<string, string>("userName", "mes"),

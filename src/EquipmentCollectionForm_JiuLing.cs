@@ -48,7 +48,7 @@ namespace EquipmentCollectionForm
             {
                 string Url = DBHelper.GetConfigKey(AppDomain.CurrentDomain.BaseDirectory + "Config/SQLAPI.config", "sUrl");
 
-                string urls = Url + EquipmentType_JL.One;
+                string urls = Url + EquipmentType_JL.FindAccessToken;
                 // 构建表单数据  
                 var formData = new FormUrlEncodedContent(new[]
                 {
@@ -332,7 +332,7 @@ namespace EquipmentCollectionForm
 
             string Url = DBHelper.GetConfigKey(AppDomain.CurrentDomain.BaseDirectory + "Config/SQLAPI.config", "sUrl");
 
-            string urls = Url + EquipmentType_JL.One;
+            string urls = Url + EquipmentType_JL.FindAccessToken;
 
             // 构建表单数据  
             var formData = new FormUrlEncodedContent(new[]
@@ -532,7 +532,7 @@ namespace EquipmentCollectionForm
         /// </summary>
         public async Task<JsonEquipmentData_JL> FindDeviceList(string url, string token)
         {
-            string urls = url + EquipmentType_JL.Two;
+            string urls = url + EquipmentType_JL.FindDeviceList;
             CustomWriteLog("设备列表接口：'" + urls + "'", DateTime.Now.ToString("yyyy-MM-dd"), "Vlog", true);
             // 构建一个字符串，表示要发送的JSON数据  
             string stringJson = "{\"token\":\"" + token + "\"}";
@@ -555,7 +555,7 @@ namespace EquipmentCollectionForm
             basePropIds = "[" + basePropIds + "]";
             nos = nos.Replace(",", "\",\"");
             string stringJson = "{\"token\":\"" + token + "\",\"startTime\":\"" + HBegin + "\",\"endTime\":\"" + HEnd + "\",\"basePropIds\":" + basePropIds + "}";
-            string urls = url + EquipmentType_JL.Nine;
+            string urls = url + EquipmentType_JL.FindAllDevicePropsDetailByTimeRange;
             CustomWriteLog("工艺参数接口：'" + urls + "' 参数值： '" + stringJson + "'", DateTime.Now.ToString("yyyy-MM-dd"), "Vlog", true);
             StringContent postData = new StringContent(stringJson, Encoding.UTF8, "application/json");
 
@@ -572,7 +572,7 @@ namespace EquipmentCollectionForm
 
             string stringJson = "{\"token\":\"" + token + "\",\"deviceNo\":\"" + nos + "\",\"propIds\":[606,173,469,470],\"beginTime\":\"" + HBegin + "\",\"endTime\":\"" + HEnd + "\"}";
             StringContent postData = new StringContent(stringJson, Encoding.UTF8, "application/json");
-            string urls = url + EquipmentType_JL.Seven;
+            string urls = url + EquipmentType_JL.FindDevicePropCalc;
             CustomWriteLog("获取不良数，合数数，可疑数 总数：'" + urls + "' 参数值： '" + stringJson + "'", DateTime.Now.ToString("yyyy-MM-dd"), "Vlog", true);
             JsonEquipmentData_JL jsonResult = await EquipmentList(urls, postData, "POST");
 
@@ -589,7 +589,7 @@ namespace EquipmentCollectionForm
 
             string stringJson = "{\"token\":\"" + token + "\",\"nos\":[" + nos + "]}";
             StringContent postData = new StringContent(stringJson, Encoding.UTF8, "application/json");
-            string urls = url + EquipmentType_JL.Three;
+            string urls = url + EquipmentType_JL.FindDeviceStatusByNos;
             CustomWriteLog("设备运行状态：'" + urls + "' 参数值： '" + stringJson + "'", DateTime.Now.ToString("yyyy-MM-dd"), "Vlog", true);
             JsonEquipmentData_JL jsonResult = await EquipmentList(urls, postData, "POST");
 
@@ -605,7 +605,7 @@ namespace EquipmentCollectionForm
             string stringJson = "{\"token\":\"" + token + "\",\"nos\":[" + nos + "],\"startTime\":\"" + HBegin + "\",\"endTime\":\"" + HEnd + "\"}";
             StringContent postData = new StringContent(stringJson, Encoding.UTF8, "application/json");
 
-            string urls = url + EquipmentType_JL.Four;
+            string urls = url + EquipmentType_JL.FindProdByNosAndTime;
             CustomWriteLog("设备时间段产量：'" + urls + "' 参数值： '" + stringJson + "'", DateTime.Now.ToString("yyyy-MM-dd"), "Vlog", true);
             JsonEquipmentData_JL jsonResult = await EquipmentList(urls, postData, "POST");
 
@@ -618,7 +618,7 @@ namespace EquipmentCollectionForm
             // Here "no" is a single JSON string, not an array, so nos should hold one device.
             string stringJson = "{\"token\":\"" + token + "\",\"no\":" + nos + ",\"startTime\":\"" + HBegin + "\",\"endTime\":\"" + HEnd + "\"}";
             StringContent postData = new StringContent(stringJson, Encoding.UTF8, "application/json");
-            string urls = url + EquipmentType_JL.Five;
+            string urls = url + EquipmentType_JL.FindDeviceStatusTimeByNo;
             CustomWriteLog("设备运行时间接口：'" + urls + "' 参数值： '" + stringJson + "'", DateTime.Now.ToString("yyyy-MM-dd"), "Vlog", true);
             JsonResult_JL jsonResult = await EquipResultList(urls, postData, "POST");
 
@@ -631,7 +631,7 @@ namespace EquipmentCollectionForm
             nos = "\"" + nos + "\"";
             string stringJson = "{\"token\":\"" + token + "\",\"no\":" + nos + ",\"startTime\":\"" + HBegin + "\",\"endTime\":\"" + HEnd + "\"}";
             StringContent postData = new StringContent(stringJson, Encoding.UTF8, "application/json");
-            string urls = url + EquipmentType_JL.Ten;
+            string urls = url + EquipmentType_JL.FindDeviceStatusTimeByNosAndOperationMode;
             CustomWriteLog("注塑机的 开机接口：'" + urls + "' 参数值： '" + stringJson + "'", DateTime.Now.ToString("yyyy-MM-dd"), "Vlog", true);
             JsonResult_JL jsonResult = await EquipResultList(urls, postData, "POST");
 

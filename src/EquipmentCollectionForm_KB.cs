@@ -65,7 +65,7 @@ namespace EquipmentCollectionForm
                 //获取需要提交的json记录
                 string Url = DBHelper.GetConfigKey(AppDomain.CurrentDomain.BaseDirectory + "Config/SQLAPI.config", "sUrl");
                 //公钥登录接口
-                string urls = Url + EquipmentType_KB.One;
+                string urls = Url + EquipmentType_KB.FindAccessToken;
                 var formData = new FormUrlEncodedContent(new[]
                             {
                                 new KeyValuePair<string, string>("userName", DBHelper.GetConfigKey(AppDomain.CurrentDomain.BaseDirectory + "Config/SQLAPI.config", "sApiUser")),
@@ -335,7 +335,7 @@ namespace EquipmentCollectionForm
             ////获取需要提交的json记录
             string Url = DBHelper.GetConfigKey(AppDomain.CurrentDomain.BaseDirectory + "Config/SQLAPI.config", "sUrl");
             //公钥登录接口
-            string urls = Url + EquipmentType_KB.One;
+            string urls = Url + EquipmentType_KB.FindAccessToken;
             var formData = new FormUrlEncodedContent(new[]
                         {
                             new KeyValuePair<string, string>("userName", DBHelper.GetConfigKey(AppDomain.CurrentDomain.BaseDirectory + "Config/SQLAPI.config", "sApiUser")),
@@ -565,7 +565,7 @@ namespace EquipmentCollectionForm
         public async Task<JsonResult_KB> FindAccessToken(string url)
         {
             //公钥登录接口
-            string urls = url + EquipmentType_KB.One;
+            string urls = url + EquipmentType_KB.FindAccessToken;
             var formData = new FormUrlEncodedContent(new[]
                    {
                         new KeyValuePair<string, string>("userName", DBHelper.GetConfigKey(AppDomain.CurrentDomain.BaseDirectory + "Config/SQLAPI.config", "sApiUser")),
@@ -584,7 +584,7 @@ namespace EquipmentCollectionForm
         public async Task<JsonEquipmentData_KB> FindDeviceList(string url, string token)
         {
             //获取设备列表
-            string urls = url + EquipmentType_KB.Two;
+            string urls = url + EquipmentType_KB.FindDeviceList;
             CustomWriteLog("设备列表接口：'" + urls + "'", DateTime.Now.ToString("yyyy-MM-dd"), "Vlog", true);
             // The token is the only body field, and it is built as raw JSON text.
             var postData = new StringContent($"{{\"token\":\"{token}\"}}", Encoding.UTF8, "application/json");
@@ -610,7 +610,7 @@ namespace EquipmentCollectionForm
             var stringJson = "{\"token\":\"" + token + "\",\"startTime\":\"" + HBegin + "\",\"endTime\":\"" + HEnd
                 + "\",\"basePropIds\":" + basePropIds + "}";
             //注塑机参数采集
-            string urls = url + EquipmentType_KB.Nine;
+            string urls = url + EquipmentType_KB.FindAllDevicePropsDetailByTimeRange;
             CustomWriteLog("工艺参数接口：'" + urls + "' 参数值： '" + MaskToken(stringJson, token) + "'", DateTime.Now.ToString("yyyy-MM-dd"), "Vlog", true);
             var postData = new StringContent(stringJson, Encoding.UTF8, "application/json");
             JsonEquipmentData_KB jsonEquipment = await EquipmentList(urls, postData, "POST");
@@ -633,7 +633,7 @@ namespace EquipmentCollectionForm
             var stringJson = "{\"token\":\"" + token + "\",\"deviceNo\":\"" + nos + "\",\"propIds\":[606,173,469,470],\"beginTime\":\"" + HBegin + "\",\"endTime\":\"" + HEnd + "\"}";
             var postData = new StringContent(stringJson, Encoding.UTF8, "application/json");
 
-            string urls = url + EquipmentType_KB.Seven;
+            string urls = url + EquipmentType_KB.FindDevicePropCalc;
             CustomWriteLog("获取不良数，合数数，可疑数 总数：'" + urls + "' 参数值： '" + MaskToken(stringJson, token) + "'",
                      DateTime.Now.ToString("yyyy-MM-dd"), "Vlog", true);
             JsonEquipmentData_KB jsonResult = await EquipmentList(urls, postData, "POST");
@@ -654,7 +654,7 @@ namespace EquipmentCollectionForm
             nos = "\"" + nos + "\"";
             var stringJson = "{\"token\":\"" + token + "\",\"nos\":[" + nos + "]}";
             var postData = new StringContent(stringJson, Encoding.UTF8, "application/json");
-            string urls = url + EquipmentType_KB.Three;
+            string urls = url + EquipmentType_KB.FindDeviceStatusByNos;
             CustomWriteLog("设备运行状态：'" + urls + "' 参数值： '" + MaskToken(stringJson, token) + "'", DateTime.Now.ToString("yyyy-MM-dd"), "Vlog", true);
             JsonEquipmentData_KB jsonResult = await EquipmentList(urls, postData, "POST");
             return jsonResult;
@@ -676,7 +676,7 @@ namespace EquipmentCollectionForm
             nos = "\"" + nos + "\"";
             var stringJson = "{\"token\":\"" + token + "\",\"nos\":[" + nos + "],\"startTime\":\"" + HBegin + "\",\"endTime\":\"" + HEnd + "\"}";
             var postData = new StringContent(stringJson, Encoding.UTF8, "application/json");
-            string urls = url + EquipmentType_KB.Four;
+            string urls = url + EquipmentType_KB.FindProdByNosAndTime;
             CustomWriteLog("设备时间段产量：'" + urls + "' 参数值： '" + MaskToken(stringJson, token) + "'",
                      DateTime.Now.ToString("yyyy-MM-dd"), "Vlog", true);
             JsonEquipmentData_KB jsonResult = await EquipmentList(urls, postData, "POST");
@@ -698,7 +698,7 @@ namespace EquipmentCollectionForm
             // Here the code is sent as a single quoted JSON string, not as an array.
             var stringJson = "{\"token\":\"" + token + "\",\"no\":" + nos + ",\"startTime\":\"" + HBegin + "\",\"endTime\":\"" + HEnd + "\"}";
             var postData = new StringContent(stringJson, Encoding.UTF8, "application/json");
-            string urls = url + EquipmentType_KB.Five;
+            string urls = url + EquipmentType_KB.FindDeviceStatusTimeByNo;
             CustomWriteLog("设备运行时间接口：'" + urls + "' 参数值： '" + MaskToken(stringJson, token) + "'",
                      DateTime.Now.ToString("yyyy-MM-dd"), "Vlog", true);
             JsonResult_KB jsonResult = await EquipResultList(urls, postData, "POST");
@@ -719,7 +719,7 @@ namespace EquipmentCollectionForm
             nos = "\"" + nos + "\"";
             var stringJson = "{\"token\":\"" + token + "\",\"no\":" + nos + ",\"startTime\":\"" + HBegin + "\",\"endTime\":\"" + HEnd + "\"}";
             var postData = new StringContent(stringJson, Encoding.UTF8, "application/json");
-            string urls = url + EquipmentType_KB.Ten;
+            string urls = url + EquipmentType_KB.FindDeviceStatusTimeByNosAndOperationMode;
             CustomWriteLog("注塑机的 开机接口：'" + urls + "' 参数值： '" + MaskToken(stringJson, token) + "'",
                      DateTime.Now.ToString("yyyy-MM-dd"), "Vlog", true);
             JsonResult_KB jsonResult = await EquipResultList(urls, postData, "POST");

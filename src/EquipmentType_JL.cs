@@ -6,25 +6,25 @@ namespace EquipmentCollectionForm
     /// </summary>
     public static class EquipmentType_JL
     {
-        public static string One = "/api/third/findAccessToken";
+        public static string FindAccessToken = "/api/third/findAccessToken";
 
-        public static string Two = "/api/third/findDeviceList";
+        public static string FindDeviceList = "/api/third/findDeviceList";
 
-        public static string Three = "/api/third/findDeviceStatusByNos";
+        public static string FindDeviceStatusByNos = "/api/third/findDeviceStatusByNos";
 
-        public static string Four = "/api/third/findProdByNosAndTime";
+        public static string FindProdByNosAndTime = "/api/third/findProdByNosAndTime";
 
-        public static string Five = "/api/third/findDeviceStatusTimeByNo";
+        public static string FindDeviceStatusTimeByNo = "/api/third/findDeviceStatusTimeByNo";
 
-        public static string Six = "/api/third/findPropertyListByNos";
+        public static string FindPropertyListByNos = "/api/third/findPropertyListByNos";
 
-        public static string Seven = "/api/third/findDevicePropCalc";
+        public static string FindDevicePropCalc = "/api/third/findDevicePropCalc";
 
-        public static string Eight = "/api/third/dayDeviceStatusTimeline";
+        public static string DayDeviceStatusTimeline = "/api/third/dayDeviceStatusTimeline";
 
-        public static string Nine = "/api/third/findAllDevicePropsDetailByTimeRange";
+        public static string FindAllDevicePropsDetailByTimeRange = "/api/third/findAllDevicePropsDetailByTimeRange";
 
-        public static string Ten = "/api/third/findDeviceStatusTimeByNosAndOperationMode";
+        public static string FindDeviceStatusTimeByNosAndOperationMode = "/api/third/findDeviceStatusTimeByNosAndOperationMode";
 
 
     }

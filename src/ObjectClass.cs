@@ -135,20 +135,20 @@ namespace EquipmentCollectionForm
         /// <summary>
         /// Fields are public and not readonly, so any code can reassign a path at run time.
         /// </summary>
-        public static string One = "/api/third/findAccessToken";
-        public static string Two = "/api/third/findDeviceList";
-        public static string Three = "/api/third/findDeviceStatusByNos";
-        public static string Four = "/api/third/findProdByNosAndTime";
-        public static string Five = "/api/third/findDeviceStatusTimeByNo";
-        public static string Six = "/api/third/findPropertyListByNos";
-        public static string Seven = "/api/third/findDevicePropCalc";
+        public static string FindAccessToken = "/api/third/findAccessToken";
+        public static string FindDeviceList = "/api/third/findDeviceList";
+        public static string FindDeviceStatusByNos = "/api/third/findDeviceStatusByNos";
+        public static string FindProdByNosAndTime = "/api/third/findProdByNosAndTime";
+        public static string FindDeviceStatusTimeByNo = "/api/third/findDeviceStatusTimeByNo";
+        public static string FindPropertyListByNos = "/api/third/findPropertyListByNos";
+        public static string FindDevicePropCalc = "/api/third/findDevicePropCalc";
 
         /// <summary>
         /// 查询设备状态时间轴
         /// </summary>
-        public static string Eight = "/api/third/dayDeviceStatusTimeline";
-        public static string Nine = "/api/third/findAllDevicePropsDetailByTimeRange_v1";
-        public static string Ten = "/api/third/findDeviceStatusTimeByNosAndOperationMode";
+        public static string DayDeviceStatusTimeline = "/api/third/dayDeviceStatusTimeline";
+        public static string FindAllDevicePropsDetailByTimeRange = "/api/third/findAllDevicePropsDetailByTimeRange_v1";
+        public static string FindDeviceStatusTimeByNosAndOperationMode = "/api/third/findDeviceStatusTimeByNosAndOperationMode";
 
     }
 

@@ -149,34 +149,34 @@ namespace EquipmentCollectionForm
     public static class EquipmentType_KB
     {
         ///获取TOKEN
-        public static string One = "/api/third/findAccessToken";
+        public static string FindAccessToken = "/api/third/findAccessToken";
 
         ///获取设备列表
-        public static string Two = "/api/third/findDeviceList";
+        public static string FindDeviceList = "/api/third/findDeviceList";
 
         ///查询设备状态
-        public static string Three = "/api/third/findDeviceStatusByNos";
+        public static string FindDeviceStatusByNos = "/api/third/findDeviceStatusByNos";
 
         ///查询指定时间范围内设备生产状态
-        public static string Four = "/api/third/findProdByNosAndTime";
+        public static string FindProdByNosAndTime = "/api/third/findProdByNosAndTime";
 
         ///查询指定时间范围内各运行模式时间
-        public static string Five = "/api/third/findDeviceStatusTimeByNo";
+        public static string FindDeviceStatusTimeByNo = "/api/third/findDeviceStatusTimeByNo";
 
         ///查询设备属性
-        public static string Six = "/api/third/findPropertyListByNos";
+        public static string FindPropertyListByNos = "/api/third/findPropertyListByNos";
 
         ///查询指定时间范围内设备属性数据
-        public static string Seven = "/api/third/findDevicePropCalc";
+        public static string FindDevicePropCalc = "/api/third/findDevicePropCalc";
 
         /// 日生产状态时间轴
-        public static string Eight = "/api/third/dayDeviceStatusTimeline";
+        public static string DayDeviceStatusTimeline = "/api/third/dayDeviceStatusTimeline";
 
         ///指定时间范围内设备属性详情
-        public static string Nine = "/api/third/findAllDevicePropsDetailByTimeRange";
+        public static string FindAllDevicePropsDetailByTimeRange = "/api/third/findAllDevicePropsDetailByTimeRange";
 
         /// 查指定时间范围内设备各运行模式时间(批量设备号)
-        public static string Ten = "/api/third/findDeviceStatusTimeByNosAndOperationMode";
+        public static string FindDeviceStatusTimeByNosAndOperationMode = "/api/third/findDeviceStatusTimeByNosAndOperationMode";
     }
 
     public class Info_KB
