@@ -1455,7 +1455,7 @@ namespace EquipmentCollectionForm
             this.Controls.Add(this.label6);
             this.Controls.Add(this.btnWB);
             this.Margin = new System.Windows.Forms.Padding(3, 2, 3, 2);
-            this.Name = "EquipmentCollectionForm_KB";
+            this.Name = "EquipmentCollectionForm_HZ";
             this.Text = "设备数据采集";
             this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.EquipmentCollectionForm_FormClosing);
             this.ResumeLayout(false);
