@@ -1074,7 +1074,7 @@ namespace EquipmentCollectionForm
         /// <summary>
         /// 数据保存方法（兼容原方法）
         /// </summary>
-        public void DataSave(string JsonData_HZ)
+        public void DataSave(string JsonData)
         {
         }
 

@@ -116,7 +116,7 @@ namespace EquipmentCollectionForm
             // minute.
             JsonEquipmentData_JL jsonEquipment = await FindAllDevicePropsDetailByTimeRange(Url, token, nos, TimeDate, time);
 
-            string JsonData_JL = "{\"data\":[";
+            string JsonData = "{\"data\":[";
 
             if (jsonEquipment == null)
             {
@@ -139,7 +139,7 @@ namespace EquipmentCollectionForm
                         {
                             // One row per sampled value. The sample's own createTime becomes
                             // HDate, with HCount fixed at 1.
-                            JsonData_JL += "{\"HDate\":\"" + jsonEquipment.data[i].props[j].datas[k].createTime + "\",\"HTechParamName\":\"" + jsonEquipment.data[i].props[j].propName + "\",\"HResult\":\"" + jsonEquipment.data[i].props[j].datas[k].value + "\",\"HCount\":1,\"HSourceCode\":\"" + jsonEquipment.data[i].deviceNo + "\"},";
+                            JsonData += "{\"HDate\":\"" + jsonEquipment.data[i].props[j].datas[k].createTime + "\",\"HTechParamName\":\"" + jsonEquipment.data[i].props[j].propName + "\",\"HResult\":\"" + jsonEquipment.data[i].props[j].datas[k].value + "\",\"HCount\":1,\"HSourceCode\":\"" + jsonEquipment.data[i].deviceNo + "\"},";
                         }
                     }
                     // Output count for this single device over the same window. It is written as
@@ -149,7 +149,7 @@ namespace EquipmentCollectionForm
 
                     for (int j = 0; data.data != null && j < data.data.Count; j++)
                     {
-                        JsonData_JL += "{\"HDate\":\"" + time + "\",\"HTechParamName\":\"生产数量\",\"HResult\":\"OK\",\"HCount\":" + data.data[j].prod + ",\"HSourceCode\":\"" + jsonEquipment.data[i].deviceNo + "\"},";
+                        JsonData += "{\"HDate\":\"" + time + "\",\"HTechParamName\":\"生产数量\",\"HResult\":\"OK\",\"HCount\":" + data.data[j].prod + ",\"HSourceCode\":\"" + jsonEquipment.data[i].deviceNo + "\"},";
                     }
                 }
             }
@@ -205,10 +205,10 @@ namespace EquipmentCollectionForm
                             // The divisions by 60 and 60 treat the returned values as seconds. They
                             // are done in double before the float cast and formatted to two decimals.
                             // Example: 57600 gives "16.00" hours.
-                            JsonData_JL += "{\"HDate\":\"" + HEndDate + "\",\"HTechParamName\":\"开机时长\",\"HResult\":\"" + ((float)(HEqDate.data.onlineTime / 60 / 60)).ToString("0.00") + "\",\"HCount\":1,\"HSourceCode\":\"" + EquipmentStaus.data[i].no + "\"},";
-                            JsonData_JL += "{\"HDate\":\"" + HEndDate + "\",\"HTechParamName\":\"关机时长\",\"HResult\":\"" + ((float)(HEqDate.data.offlineTime / 60 / 60)).ToString("0.00") + "\",\"HCount\":1,\"HSourceCode\":\"" + EquipmentStaus.data[i].no + "\"},";
-                            JsonData_JL += "{\"HDate\":\"" + HEndDate + "\",\"HTechParamName\":\"停机时长\",\"HResult\":\"" + ((float)(HEqDate.data.standbyTime / 60 / 60)).ToString("0.00") + "\",\"HCount\":1,\"HSourceCode\":\"" + EquipmentStaus.data[i].no + "\"},";
-                            JsonData_JL += "{\"HDate\":\"" + HEndDate + "\",\"HTechParamName\":\"运行时长\",\"HResult\":\"" + ((float)(HEqDate.data.runTime / 60 / 60)).ToString("0.00") + "\",\"HCount\":1,\"HSourceCode\":\"" + EquipmentStaus.data[i].no + "\"},";
+                            JsonData += "{\"HDate\":\"" + HEndDate + "\",\"HTechParamName\":\"开机时长\",\"HResult\":\"" + ((float)(HEqDate.data.onlineTime / 60 / 60)).ToString("0.00") + "\",\"HCount\":1,\"HSourceCode\":\"" + EquipmentStaus.data[i].no + "\"},";
+                            JsonData += "{\"HDate\":\"" + HEndDate + "\",\"HTechParamName\":\"关机时长\",\"HResult\":\"" + ((float)(HEqDate.data.offlineTime / 60 / 60)).ToString("0.00") + "\",\"HCount\":1,\"HSourceCode\":\"" + EquipmentStaus.data[i].no + "\"},";
+                            JsonData += "{\"HDate\":\"" + HEndDate + "\",\"HTechParamName\":\"停机时长\",\"HResult\":\"" + ((float)(HEqDate.data.standbyTime / 60 / 60)).ToString("0.00") + "\",\"HCount\":1,\"HSourceCode\":\"" + EquipmentStaus.data[i].no + "\"},";
+                            JsonData += "{\"HDate\":\"" + HEndDate + "\",\"HTechParamName\":\"运行时长\",\"HResult\":\"" + ((float)(HEqDate.data.runTime / 60 / 60)).ToString("0.00") + "\",\"HCount\":1,\"HSourceCode\":\"" + EquipmentStaus.data[i].no + "\"},";
                         }
                     }
 
@@ -240,15 +240,15 @@ namespace EquipmentCollectionForm
                     // at least one device. It is 0 when that call failed or came back empty.
                     if (jsonEquipment == null || jsonEquipment.data == null)
                     {
-                        JsonData_JL += "{\"HDate\":\"" + time + "\",\"HTechParamName\":\"开关机状态\",\"HResult\":\"" + staus + "\",\"HCount\":0,\"HSourceCode\":\"" + EquipmentStaus.data[i].no + "\"},";
+                        JsonData += "{\"HDate\":\"" + time + "\",\"HTechParamName\":\"开关机状态\",\"HResult\":\"" + staus + "\",\"HCount\":0,\"HSourceCode\":\"" + EquipmentStaus.data[i].no + "\"},";
                     }
                     else if (jsonEquipment.data.Count > 0)
                     {
-                        JsonData_JL += "{\"HDate\":\"" + time + "\",\"HTechParamName\":\"开关机状态\",\"HResult\":\"" + staus + "\",\"HCount\":1,\"HSourceCode\":\"" + EquipmentStaus.data[i].no + "\"},";
+                        JsonData += "{\"HDate\":\"" + time + "\",\"HTechParamName\":\"开关机状态\",\"HResult\":\"" + staus + "\",\"HCount\":1,\"HSourceCode\":\"" + EquipmentStaus.data[i].no + "\"},";
                     }
                     else
                     {
-                        JsonData_JL += "{\"HDate\":\"" + time + "\",\"HTechParamName\":\"开关机状态\",\"HResult\":\"" + staus + "\",\"HCount\":0,\"HSourceCode\":\"" + EquipmentStaus.data[i].no + "\"},";
+                        JsonData += "{\"HDate\":\"" + time + "\",\"HTechParamName\":\"开关机状态\",\"HResult\":\"" + staus + "\",\"HCount\":0,\"HSourceCode\":\"" + EquipmentStaus.data[i].no + "\"},";
                     }
                 }
             }
@@ -266,17 +266,17 @@ namespace EquipmentCollectionForm
                     string HNumber = datable.Tables[0].Rows[i]["HNumber"].ToString();
                     // DateTime.Now is concatenated here with the current culture's format, unlike
                     // the fixed yyyy-MM-dd HH:mm formats used for the other rows.
-                    JsonData_JL += "{\"HDate\":\"" + DateTime.Now + "\",\"HTechParamName\":\"物料代码\",\"HResult\":\"" + HNumber + "\",\"HCount\":1,\"HSourceCode\":\"" + HSourceCode + "\"},";
+                    JsonData += "{\"HDate\":\"" + DateTime.Now + "\",\"HTechParamName\":\"物料代码\",\"HResult\":\"" + HNumber + "\",\"HCount\":1,\"HSourceCode\":\"" + HSourceCode + "\"},";
                 }
             }
 
             CustomWriteLog("04", DateTime.Now.ToString("yyyy-MM-dd"), "Vlog", true);
             // Removes the comma after the last row so the string closes as valid JSON; with no row
             // the opening '[' stays and the list is empty.
-            JsonData_JL = JsonData_JL.TrimEnd(',');
-            JsonData_JL += "]}";
+            JsonData = JsonData.TrimEnd(',');
+            JsonData += "]}";
             CustomWriteLog("结束所有", DateTime.Now.ToString("yyyy-MM-dd"), "Vlog", true);
-            DataSave(JsonData_JL);
+            DataSave(JsonData);
             // TimeDate is already non-empty at this point, so it always advances to this cycle's
             // end time. It only advances when the cycle reaches here.
             if (TimeDate != "")
@@ -288,10 +288,10 @@ namespace EquipmentCollectionForm
         /// Inserts each row as its own statement. There is no transaction, so a failure partway
         /// leaves the earlier rows stored.
         /// </summary>
-        public void DataSave(string JsonData_JL)
+        public void DataSave(string JsonData)
         {
 
-            JsonEquipmentData_JL jsonEquipmentData = JsonConvert.DeserializeObject<JsonEquipmentData_JL>(JsonData_JL);
+            JsonEquipmentData_JL jsonEquipmentData = JsonConvert.DeserializeObject<JsonEquipmentData_JL>(JsonData);
 
             for (int i = 0; i < jsonEquipmentData.data.Count; i++)
             {

@@ -122,7 +122,7 @@ namespace EquipmentCollectionForm
                 JsonEquipmentData_KB jsonEquipment = await FindAllDevicePropsDetailByTimeRange(Url, token, nos, TimeDate, time);
                 // Every record appended below uses the same five fields, so DataSave can read them
                 // all as one list.
-                string JsonData_KB = "{\"data\":["; //设备的String类型，工艺参数储存变量
+                string JsonData = "{\"data\":["; //设备的String类型，工艺参数储存变量
                 if (jsonEquipment == null)
                 {
                     CustomWriteLog("jsonEquipment对象为空", DateTime.Now.ToString("yyyy-MM-dd"), "Vlog");
@@ -140,7 +140,7 @@ namespace EquipmentCollectionForm
                         {
                             for (int k = 0; k < jsonEquipment.data[i].props[j].datas.Count; k++)
                             {
-                                JsonData_KB = JsonData_KB + "{\"HDate\":\"" + jsonEquipment.data[i].props[j].datas[k].createTime +
+                                JsonData = JsonData + "{\"HDate\":\"" + jsonEquipment.data[i].props[j].datas[k].createTime +
                                     "\",\"HTechParamName\":\"" + jsonEquipment.data[i].props[j].propName + "\",\"HResult\":\"" +
                                     jsonEquipment.data[i].props[j].datas[k].value + "\",\"HCount\":1,\"HSourceCode\":\"" +
                                     jsonEquipment.data[i].deviceNo + "\"},";
@@ -159,7 +159,7 @@ namespace EquipmentCollectionForm
                     {
                         // Here HCount holds the output count itself, unquoted, while HResult is
                         // fixed to OK.
-                        JsonData_KB = JsonData_KB + "{\"HDate\":\"" + time + "\",\"HTechParamName\":\"生产数量\",\"HResult\":\"OK\",\"HCount\":" + data.data[j].prod +
+                        JsonData = JsonData + "{\"HDate\":\"" + time + "\",\"HTechParamName\":\"生产数量\",\"HResult\":\"OK\",\"HCount\":" + data.data[j].prod +
                           ",\"HSourceCode\":\"" + jsonResult.data[i].no + "\"},";
                     }
                 }
@@ -202,13 +202,13 @@ namespace EquipmentCollectionForm
                                 CustomWriteLog("设备关机时长: 关机时长" + ((float)(HEqDate.data.offlineTime / 60.0 / 60.0)).ToString("0.00") + "  " + EquipmentStaus.data[i].no, DateTime.Now.ToString("yyyy-MM-dd"), "Vlog");
                                 CustomWriteLog("设备停机时长: 停机时长" + ((float)(HEqDate.data.standbyTime / 60.0 / 60.0)).ToString("0.00") + "  " + EquipmentStaus.data[i].no, DateTime.Now.ToString("yyyy-MM-dd"), "Vlog");
                                 CustomWriteLog("设备运行时长: 运行时长" + ((float)(HEqDate.data.runTime / 60.0 / 60.0)).ToString("0.00") + "  " + EquipmentStaus.data[i].no, DateTime.Now.ToString("yyyy-MM-dd"), "Vlog");
-                                JsonData_KB = JsonData_KB + "{\"HDate\":\"" + HEndDate + "\",\"HTechParamName\":\"开机时长\",\"HResult\":\"" + ((float)(HEqDate.data.onlineTime / 60.0 / 60.0)).ToString("0.00") +
+                                JsonData = JsonData + "{\"HDate\":\"" + HEndDate + "\",\"HTechParamName\":\"开机时长\",\"HResult\":\"" + ((float)(HEqDate.data.onlineTime / 60.0 / 60.0)).ToString("0.00") +
                                       "\",\"HCount\":1,\"HSourceCode\":\"" + EquipmentStaus.data[i].no + "\"},";
-                                JsonData_KB = JsonData_KB + "{\"HDate\":\"" + HEndDate + "\",\"HTechParamName\":\"关机时长\",\"HResult\":\"" + ((float)(HEqDate.data.offlineTime / 60.0 / 60.0)).ToString("0.00") +
+                                JsonData = JsonData + "{\"HDate\":\"" + HEndDate + "\",\"HTechParamName\":\"关机时长\",\"HResult\":\"" + ((float)(HEqDate.data.offlineTime / 60.0 / 60.0)).ToString("0.00") +
                                       "\",\"HCount\":1,\"HSourceCode\":\"" + EquipmentStaus.data[i].no + "\"},";
-                                JsonData_KB = JsonData_KB + "{\"HDate\":\"" + HEndDate + "\",\"HTechParamName\":\"停机时长\",\"HResult\":\"" + ((float)(HEqDate.data.standbyTime / 60.0 / 60.0)).ToString("0.00") +
+                                JsonData = JsonData + "{\"HDate\":\"" + HEndDate + "\",\"HTechParamName\":\"停机时长\",\"HResult\":\"" + ((float)(HEqDate.data.standbyTime / 60.0 / 60.0)).ToString("0.00") +
                                        "\",\"HCount\":1,\"HSourceCode\":\"" + EquipmentStaus.data[i].no + "\"},";
-                                JsonData_KB = JsonData_KB + "{\"HDate\":\"" + HEndDate + "\",\"HTechParamName\":\"运行时长\",\"HResult\":\"" + ((float)(HEqDate.data.runTime / 60.0 / 60.0)).ToString("0.00") +
+                                JsonData = JsonData + "{\"HDate\":\"" + HEndDate + "\",\"HTechParamName\":\"运行时长\",\"HResult\":\"" + ((float)(HEqDate.data.runTime / 60.0 / 60.0)).ToString("0.00") +
                                       "\",\"HCount\":1,\"HSourceCode\":\"" + EquipmentStaus.data[i].no + "\"},";
                             }
                         }
@@ -239,21 +239,21 @@ namespace EquipmentCollectionForm
                         // an empty list.
                         if (jsonEquipment == null || jsonEquipment.data == null)
                         {
-                            JsonData_KB = JsonData_KB + "{\"HDate\":\"" + time + "\",\"HTechParamName\":\"开关机状态\",\"HResult\":\"" +
+                            JsonData = JsonData + "{\"HDate\":\"" + time + "\",\"HTechParamName\":\"开关机状态\",\"HResult\":\"" +
                             staus + "\",\"HCount\":0,\"HSourceCode\":\"" + EquipmentStaus.data[i].no + "\"},";
                             CustomWriteLog("2.1", DateTime.Now.ToString("yyyy-MM-dd"), "Vlog");
 
                         }
                         else if (jsonEquipment.data.Count > 0)
                         {
-                            JsonData_KB = JsonData_KB + "{\"HDate\":\"" + time + "\",\"HTechParamName\":\"开关机状态\",\"HResult\":\"" +
+                            JsonData = JsonData + "{\"HDate\":\"" + time + "\",\"HTechParamName\":\"开关机状态\",\"HResult\":\"" +
                             staus + "\",\"HCount\":1,\"HSourceCode\":\"" + EquipmentStaus.data[i].no + "\"},";
                             CustomWriteLog("2.2", DateTime.Now.ToString("yyyy-MM-dd"), "Vlog");
 
                         }
                         else
                         {
-                            JsonData_KB = JsonData_KB + "{\"HDate\":\"" + time + "\",\"HTechParamName\":\"开关机状态\",\"HResult\":\"" +
+                            JsonData = JsonData + "{\"HDate\":\"" + time + "\",\"HTechParamName\":\"开关机状态\",\"HResult\":\"" +
                             staus + "\",\"HCount\":0,\"HSourceCode\":\"" + EquipmentStaus.data[i].no + "\"},";
                             CustomWriteLog("2.3", DateTime.Now.ToString("yyyy-MM-dd"), "Vlog");
                         }
@@ -272,18 +272,18 @@ namespace EquipmentCollectionForm
                         string HNumber = datable.Tables[0].Rows[i]["HNumber"].ToString();
                         // This date uses the current culture's default format, unlike the fixed
                         // formats used for the other records.
-                        JsonData_KB = JsonData_KB + "{\"HDate\":\"" + DateTime.Now.ToString() + "\",\"HTechParamName\":\"物料代码\",\"HResult\":\"" + HNumber
+                        JsonData = JsonData + "{\"HDate\":\"" + DateTime.Now.ToString() + "\",\"HTechParamName\":\"物料代码\",\"HResult\":\"" + HNumber
                             + "\",\"HCount\":1,\"HSourceCode\":\"" + HSourceCode + "\"},";
                     }
                 }
                 CustomWriteLog("04", DateTime.Now.ToString("yyyy-MM-dd"), "Vlog");
                 // Drops the comma after the last record. With none, the opening '[' stays and the
                 // list is empty.
-                JsonData_KB = JsonData_KB.TrimEnd(',');
-                JsonData_KB += "]}";
+                JsonData = JsonData.TrimEnd(',');
+                JsonData += "]}";
                 CustomWriteLog("结束所有", DateTime.Now.ToString("yyyy-MM-dd"), "Vlog");
                 //存盘
-                DataSave(JsonData_KB);
+                DataSave(JsonData);
                 // TimeDate was filled at the top of this method, so it is never empty here and
                 // always moves on. The next tick asks for the window starting where this one
                 // ended, e.g. 10:05:00 to 10:06:00 after 10:04:00 to 10:05:00.
@@ -298,13 +298,13 @@ namespace EquipmentCollectionForm
         /// <summary>
         ///保存到中间表
         /// </summary>
-        /// <param name="JsonData_KB"></param>
-        public void DataSave(string JsonData_KB)
+        /// <param name="JsonData"></param>
+        public void DataSave(string JsonData)
         {
             // The text must have a data array whose records carry HDate, HTechParamName, HResult,
             // HCount and HSourceCode. HProcNumber is never written by the builder, so SqlText
             // turns it into an empty string.
-            var JsonDataArr = JsonConvert.DeserializeObject<JsonEquipmentData_KB>(JsonData_KB);
+            var JsonDataArr = JsonConvert.DeserializeObject<JsonEquipmentData_KB>(JsonData);
             for (int i = 0; i < JsonDataArr.data.Count; i++)
             {
                 // The HDate column gets the database time of the insert. The record's own HDate
