@@ -561,7 +561,6 @@ namespace EquipmentCollectionForm
         {
             using (HttpClient client = new HttpClient())
             {
-                Dictionary<object, object> dic = new Dictionary<object, object>();
                 JsonResult jsonResult = new JsonResult();
                 // On a non-success status or a failed request a message box is shown and the
                 // default object is returned with its data unset, so callers check data first.
@@ -939,25 +938,21 @@ namespace EquipmentCollectionForm
             JsonEquipmentData jsonEquipment = await FindAllDevicePropsDetailByTimeRange(Url, token, nos, TimeDate, time);
             if(jsonEquipment == null)
             {
-                string NUll = "jsonEquipment对象为空";
-                CustomWriteLog(NUll, System.DateTime.Now.ToString("yyyy-MM-dd"), "Vlog", true);
+                CustomWriteLog("jsonEquipment对象为空", System.DateTime.Now.ToString("yyyy-MM-dd"), "Vlog", true);
             }
             // A null response object is only logged. The next line dereferences it, so a null here
             // ends the method with an exception.
             if (jsonEquipment.data == null)
             {
-                string NUll = "jsonEquipment.data属性为空";
-                CustomWriteLog(NUll, System.DateTime.Now.ToString("yyyy-MM-dd"), "Vlog", true);
+                CustomWriteLog("jsonEquipment.data属性为空", System.DateTime.Now.ToString("yyyy-MM-dd"), "Vlog", true);
             }
             else
             {
-                string count = "开始循环工艺参数总数为：：'" + jsonEquipment.data.Count + "'";
-                CustomWriteLog(count, System.DateTime.Now.ToString("yyyy-MM-dd"), "Vlog", true);
+                CustomWriteLog("开始循环工艺参数总数为：：'" + jsonEquipment.data.Count + "'", System.DateTime.Now.ToString("yyyy-MM-dd"), "Vlog", true);
                
                 for (int i = 0; i < jsonEquipment.data.Count; i++)
                 {
-                    string count0 = "当前循环 第  '" + i + "'  次";
-                    CustomWriteLog(count0, System.DateTime.Now.ToString("yyyy-MM-dd"), "Vlog", true);
+                    CustomWriteLog("当前循环 第  '" + i + "'  次", System.DateTime.Now.ToString("yyyy-MM-dd"), "Vlog", true);
                     
                     // Press-fit devices carry JSON-encoded samples, which are split into an OK/NG
                     // row and a cycle row. Every other device's values are passed through as
@@ -968,11 +963,9 @@ namespace EquipmentCollectionForm
                         {
                             for (int k = 0; k < jsonEquipment.data[i].props[j].datas.Count; k++)
                             {
-                                string count1 = "1-" + k + ":" + jsonEquipment.data[i].props[j].datas[k].value;
-                                CustomWriteLog(count1, System.DateTime.Now.ToString("yyyy-MM-dd"), "Vlog", true);
+                                CustomWriteLog("1-" + k + ":" + jsonEquipment.data[i].props[j].datas[k].value, System.DateTime.Now.ToString("yyyy-MM-dd"), "Vlog", true);
                                 valueData value = JsonConvert.DeserializeObject<valueData>(jsonEquipment.data[i].props[j].datas[k].value);
-                                string count2 = "2";
-                                CustomWriteLog(count2, System.DateTime.Now.ToString("yyyy-MM-dd"), "Vlog", true);
+                                CustomWriteLog("2", System.DateTime.Now.ToString("yyyy-MM-dd"), "Vlog", true);
                                 if (value.type == "良品")
                                 {
                                     JsonData = JsonData + "{\"HDate\":\"" + jsonEquipment.data[i].props[j].datas[k].createTime + "\",\"HTechParamName\":\"螺母是否凸出\",\"HResult\":\"OK\",\"HCount\":1,\"HSourceCode\":\"" + jsonEquipment.data[i].deviceNo + "\"},";
@@ -1019,11 +1012,9 @@ namespace EquipmentCollectionForm
 
                     }
                 }
-                string counNull = "工艺参数与产量循环结束";
-                CustomWriteLog(counNull, System.DateTime.Now.ToString("yyyy-MM-dd"), "Vlog", true);
+                CustomWriteLog("工艺参数与产量循环结束", System.DateTime.Now.ToString("yyyy-MM-dd"), "Vlog", true);
             }
-            string count10 = "1";
-            CustomWriteLog(count10, System.DateTime.Now.ToString("yyyy-MM-dd"), "Vlog", true);
+            CustomWriteLog("1", System.DateTime.Now.ToString("yyyy-MM-dd"), "Vlog", true);
             JsonEquipmentData EquipmentStaus = await FindDeviceStatusByNos(Url, token, nos);
             for (int i = 0; i < EquipmentStaus.data.Count; i++)
             {
@@ -1115,8 +1106,7 @@ namespace EquipmentCollectionForm
                     JsonData = JsonData + "{\"HDate\":\"" + DateTime.Now.ToString() + "\",\"HTechParamName\":\"物料代码\",\"HResult\":\"" + HNumber + "\",\"HCount\":1,\"HSourceCode\":\"" + HSourceCode + "\"},";
                 }
             }
-            string counNullsd = "结束所有";
-            CustomWriteLog(counNullsd, System.DateTime.Now.ToString("yyyy-MM-dd"), "Vlog", true);
+            CustomWriteLog("结束所有", System.DateTime.Now.ToString("yyyy-MM-dd"), "Vlog", true);
             // At least one row is always needed here. An empty device list has already failed at
             // the earlier Substring.
             JsonData = JsonData.Substring(0, JsonData.Length - 1);

@@ -420,7 +420,6 @@ namespace EquipmentCollectionForm
         {
             using (var client = new HttpClient())
             {
-                Dictionary<object, object> dic = new Dictionary<object, object>();
                 string responseBody;
                 JsonResult_JL jsonResult = new JsonResult_JL();
                 try

@@ -452,7 +452,6 @@ namespace EquipmentCollectionForm
             // default JsonResult_KB, whose data is null, not the parsed body.
             using (HttpClient client = new HttpClient())
             {
-                Dictionary<object, object> dic = new Dictionary<object, object>();
                 JsonResult_KB jsonResult = new JsonResult_KB();
                 try
                 {
