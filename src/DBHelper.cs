@@ -262,7 +262,7 @@ namespace EquipmentCollectionForm
                 }
                 // A ReturnValue parameter is added to every query. With CommandType.Text it only
                 // receives a value if the SQL returns one.
-                ad.SelectCommand.Parameters.Add(new System.Data.SqlClient.SqlParameter("ReturnValue", System.Data.SqlDbType.Int, 4, System.Data.ParameterDirection.ReturnValue, false, ((System.Byte)(0)), ((System.Byte)(0)), string.Empty, System.Data.DataRowVersion.Default, null));
+                ad.SelectCommand.Parameters.Add(new System.Data.SqlClient.SqlParameter("ReturnValue", System.Data.SqlDbType.Int, 4, System.Data.ParameterDirection.ReturnValue, false, 0, 0, string.Empty, System.Data.DataRowVersion.Default, null));
                 return ad;
             }
             else
@@ -388,7 +388,7 @@ namespace EquipmentCollectionForm
             long Glida;
             int CodeLen;
             string returnStr = "";
-            char OChar = System.Convert.ToChar("0");
+            char OChar = '0';
             // Date parts come from the local clock when the call runs. A call around midnight or a
             // month end picks the new day or month for every part at once.
             string sKjYear = System.DateTime.Today.Year.ToString();
@@ -397,8 +397,7 @@ namespace EquipmentCollectionForm
             // Single quotes are doubled because BillCode is spliced into SQL text below, not
             // passed as a parameter.
             string sBillCode = BillCode.Trim().Replace("'", "''");
-            DataSet Ds = new DataSet();
-            Ds = RunProcReturn("Select * from Gy_BillNumber where BillCode='" + sBillCode + "'", "Gy_BillNumber");
+            DataSet Ds = RunProcReturn("Select * from Gy_BillNumber where BillCode='" + sBillCode + "'", "Gy_BillNumber");
             if (Ds.Tables[0].Rows.Count != 0)
             {
                 // Missing or unparsable numbering fields become 0 through isLong and isInt. A
@@ -448,7 +447,7 @@ namespace EquipmentCollectionForm
                                     // Add true, the update that follows moves the stored value to 2,
                                     // ready for the next call.
                                     RunProc("insert into Gy_MaxNum(BillCode,NowNumber) values('" + sBillCode + "',1)");
-                                    returnStr = Profix.Trim() + sNumberstr + (1).ToString();
+                                    returnStr = Profix.Trim() + sNumberstr + "1";
                                 }
                                 // The number returned is the current counter value, and the increment
                                 // runs only when Add is true.
@@ -493,7 +492,7 @@ namespace EquipmentCollectionForm
                                 {
                                     sNumberstr = new string(OChar, CodeLen - 1);
                                     RunProc("insert into Gy_Maxnum(BillCode,Kjyear,Period,whcode,NowNumber)  values('" + sBillCode + "','" + sKjYear + "','" + sPeriod + "','" + sWHcode + "',1)");
-                                    returnStr = Profix.Trim() + sKjYear + DBHelper.isStrNull("0" + sPeriod).Substring(DBHelper.isStrNull("0" + sPeriod).Length - 2, 2) + DBHelper.isStrNull("0" + sWHcode).Substring(DBHelper.isStrNull("0" + sWHcode).Length - 2, 2) + sNumberstr + (1).ToString();
+                                    returnStr = Profix.Trim() + sKjYear + DBHelper.isStrNull("0" + sPeriod).Substring(DBHelper.isStrNull("0" + sPeriod).Length - 2, 2) + DBHelper.isStrNull("0" + sWHcode).Substring(DBHelper.isStrNull("0" + sWHcode).Length - 2, 2) + sNumberstr + "1";
                                 }
                                 if (Add == true)
                                     RunProc("update Gy_Maxnum set NowNumBer=NowNumBer+1 where BillCode='" + sBillCode + "' and KjYear='" + sKjYear + "' and Period='" + sPeriod + "' and whcode='" + sWHcode + "'");
