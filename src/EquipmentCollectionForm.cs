@@ -1286,12 +1286,12 @@ namespace EquipmentCollectionForm
                 SelectHMaker(this.txtHMaker.Text);
             }
         }
-        public void SelectHMaker(string txtHMaker)
+        public void SelectHMaker(string HMaker)
         {
             try
             {
                 // Matches on either employee number or name, and the first row found wins.
-                string sMaker = (txtHMaker ?? "").Replace("'", "''");
+                string sMaker = (HMaker ?? "").Replace("'", "''");
                 DataSet ds = oCN.RunProcReturn("select  HItemID,HName,HNumber from Gy_Employee where HNumber='" + sMaker + "' or HName ='" + sMaker + "'", "Gy_Employee");
                 if (ds.Tables[0].Rows.Count > 0)
                 {
@@ -1307,7 +1307,7 @@ namespace EquipmentCollectionForm
                 }
                 else
                 {
-                    MessageBox.Show(this, "编码:" + txtHMaker + ",查无数据,可能是输入编码有误!", "提示");
+                    MessageBox.Show(this, "编码:" + HMaker + ",查无数据,可能是输入编码有误!", "提示");
                 }
             }
             catch (Exception ex)
